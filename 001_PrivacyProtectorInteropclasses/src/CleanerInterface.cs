@@ -20,12 +20,14 @@ namespace PrivacyProtector.Interop.classes
 
     /// <summary>
     /// cs_BeginScan to cs_EndScan are 0 to 6. cs_BeginClean restarts at 10, so cs_NewGroupClean is
-    /// 11 and cs_EndClean is 16, and values 7 to 9 have no name.
+    /// 11 and cs_EndClean is 16. The action-text states are 7 (scan) and 17 (clean); values 8 and
+    /// 9 have no name.
     /// </summary>
     public enum CleanerState {cs_BeginScan,cs_NewGroupScan,cs_NewObjectScan,cs_ObjectUpdateScan
                                         ,cs_ObjectEndScan,cs_GroupEndScan,cs_EndScan
                                         ,cs_BeginClean = 10 ,cs_NewGroupClean ,cs_NewObjectClean,cs_ObjectUpdateClean
                                         ,cs_ObjectEndClean,cs_GroupEndClean,cs_EndClean
+                                        ,CleanerStateUpdateActionText = 7 ,CleanerStateCleanUpdateActionText = 17
     }
     /// <summary>
     /// Only cr_ok is positive and cr_notNecassary is 0. Every failure, abort or reboot deferral is

@@ -20,6 +20,7 @@ namespace PrivacyProtector.Interop.classes
             , StrengthMedium // = 1
             , StrengthGood // = 2
             , StrengthBest // = 3
+            , ppsNone = -1 // no strength to show
         }
         /// <summary>
         /// Sent as its integer value by SetPassword and by the decoder's DoTask, so ptString 0,

@@ -18,11 +18,12 @@ namespace PrivacyProtector.Interop.classes
     public enum Statustype { st_DoProgress , st_BeginAction , st_EndAction 
                                 , st_ChangeActionText , st_SkippedActions
                                 , st_GetCancel, st_InitializeEncoder, st_FinishedEncoder
-                                , st_StartMail, st_FinishedMail }
+                                , st_StartMail, st_FinishedMail
+                                , STATUS_ENDOFDIR = 10, STATUS_BEGINCRYPT, STATUS_BEGINDECRYPT, STATUS_BEGINDELETE }
 
     /// <summary>
-    /// Statustype runs from st_DoProgress 0 to st_FinishedMail 9. Values arrive cast straight from
-    /// the library's int.
+    /// Statustype runs from st_DoProgress 0 to st_FinishedMail 9, then STATUS_ENDOFDIR 10 to
+    /// STATUS_BEGINDELETE 13. Values arrive cast straight from the library's int.
     /// </summary>
     public interface IStatusProgressMessagehandler
     {

@@ -13,7 +13,6 @@ using PrivacyProtector.wizard.classes;
 using Common;
 
 using PrivacyProtector.classes;
-using Ash_Inet2.Interop;
 
 using Peru;
 using PrivacyProtector.Interop.classes;
@@ -78,7 +77,7 @@ namespace PrivacyProtector
 
             // The typed text is read from whichever control is showing, because the two are only
             // copied into each other when the visibility checkbox is clicked.
-            if (m_data.PasswordType == PrivacyProtector.Interop.classes.PPEncoderObject.PassType.Text)
+            if (m_data.PasswordType == PrivacyProtector.Interop.classes.PPEncoderObject.PassType.ptString)
             {
                 //passwort gesetzt?
                 string password = m_data.IsPasswordVisible == true ? Password3.Text : Password.Password;
@@ -96,7 +95,7 @@ namespace PrivacyProtector
                     return false;
                 }
             }
-            else if (m_data.PasswordType == PrivacyProtector.Interop.classes.PPEncoderObject.PassType.File)
+            else if (m_data.PasswordType == PrivacyProtector.Interop.classes.PPEncoderObject.PassType.ptUri)
             {
                 //datei gesetzt?
                 if (m_data.PasswordFileString == null || m_data.PasswordFileString.Length == 0 ||
@@ -198,7 +197,7 @@ namespace PrivacyProtector
 
             // PasswordString is written only when leaving with the text type. The file and key
             // types take their value from the path strings set elsewhere.
-            if (m_data.PasswordType == PrivacyProtector.Interop.classes.PPEncoderObject.PassType.Text)
+            if (m_data.PasswordType == PrivacyProtector.Interop.classes.PPEncoderObject.PassType.ptString)
             {
                 if (m_data.IsPasswordVisible == true)
                 {
@@ -254,10 +253,10 @@ namespace PrivacyProtector
             m_data.PasswordFileString = MainWindow.Instance.HandleSelectFile("(*.*)|*.*",
                 Globals.OPENFILE_DECRYPT_FILE);
 
-            // Picking a file clears any typed password and switches the type to File. A later
-            // keystroke switches it back to Text through Password_PasswordChanged.
+            // Picking a file clears any typed password and switches the type to ptUri. A later
+            // keystroke switches it back to ptString through Password_PasswordChanged.
             Password.Password = "";
-            m_data.PasswordType = PrivacyProtector.Interop.classes.PPEncoderObject.PassType.File;
+            m_data.PasswordType = PrivacyProtector.Interop.classes.PPEncoderObject.PassType.ptUri;
         }
 
         private void CheckBox_Click(object sender, RoutedEventArgs e)
@@ -275,7 +274,7 @@ namespace PrivacyProtector
 
         private void Password_PasswordChanged(object sender, RoutedEventArgs e)
         {
-            m_data.PasswordType = PrivacyProtector.Interop.classes.PPEncoderObject.PassType.Text;
+            m_data.PasswordType = PrivacyProtector.Interop.classes.PPEncoderObject.PassType.ptString;
         }
 
         #endregion

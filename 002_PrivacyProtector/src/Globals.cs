@@ -1,5 +1,4 @@
 using System;
-using Portal.Interop;
 
 namespace PrivacyProtector
 {
@@ -7,7 +6,7 @@ namespace PrivacyProtector
 	// Interface definitions
 	///////////////////////////////////////////////////////////////////////////////////////////////////////////////
 
-	public interface IMainWindow
+	public partial interface IMainWindow
 	{
 		void StoreString(String sName, String sValue);
 		string LoadString(String sName, String sDefault);

@@ -12,7 +12,7 @@ namespace PrivacyProtector {
 	/// Services the wizards use from the main window: command bindings, message boxes, the Ash_Inet
 	/// owner window and notifications.
 	/// </summary>
-	public interface IMainWindow {
+	public partial interface IMainWindow {
 		Binding getBindingFromCommand( MainCommands command );
 
 		MessageBoxResult ShowMessage( string sText, string sCaption, MessageBoxButton buttons, MessageBoxImage icon );

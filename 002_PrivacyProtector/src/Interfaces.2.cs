@@ -6,7 +6,6 @@ using Ash_Lang2.Interop;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using PrivacyProtector.Interop.classes;
-using PrivacyProtector.Interop.controls;
 
 namespace PrivacyProtector
 {

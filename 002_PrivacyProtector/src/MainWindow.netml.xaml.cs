@@ -600,7 +600,7 @@ namespace PrivacyProtector {
 			bool bisFirstStart = CheckFirstStart();
 			CreateControls();
 
-			PPApp.Instance.Init_GUI( Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.VersionState < Codeman.ProductVersionState.STABLE, Codeman.WindowsRegistryKey, Ash_Lang2.AshLangManager.CurrentLanguage.FullID );
+			PPApp.Instance.Init_GUI( Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.VersionState < Codeman.VersionStates.Stable, Codeman.WindowsRegistryKey, Ash_Lang2.AshLangManager.CurrentLanguage.FullID );
 
 			if(bisFirstStart) {
 				UpdateContextMenu();

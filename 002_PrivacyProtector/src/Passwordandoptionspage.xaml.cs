@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Ash_Lang2.Interop;
-using Ash_Inet2.Interop;
-using Ash_Lang2.wpf.helper;
 using PrivacyProtector.classes;
 using PrivacyProtector.Interop.classes;
 using PrivacyProtector.wizard.classes;
-using PrivacyProtector.wizard.style;
 using Common;
 
 namespace PrivacyProtector
@@ -79,7 +76,7 @@ namespace PrivacyProtector
                 return true;
             }
             log.Info("passwordandoptionspage - used passwordtype: "+m_data.PasswordType);
-            if (m_data.PasswordType == PPEncoderObject.PassType.ppfPassword)
+            if (m_data.PasswordType == PPEncoderObject.PassType.ptString)
             {
                 string sPw;
                 // With the password shown only the text box is current; the hidden boxes are
@@ -114,7 +111,7 @@ namespace PrivacyProtector
                     return false;
                 }
             }
-            else if (m_data.PasswordType == PPEncoderObject.PassType.ppfKeyFile)
+            else if (m_data.PasswordType == PPEncoderObject.PassType.ptUri)
             {
                 // A path string alone is not enough: the file must still exist when leaving, since
                 // it may have been removed after it was picked.
@@ -218,7 +215,7 @@ namespace PrivacyProtector
 
             // The password is saved only for the password type, so switching to a key file keeps
             // the last typed password in the data.
-            if (m_data.PasswordType == PPEncoderObject.PassType.ppfPassword)
+            if (m_data.PasswordType == PPEncoderObject.PassType.ptString)
             {
                 if (m_data.IsPasswordVisible)
                     m_data.PasswordString = Password3.Text;
@@ -270,7 +267,7 @@ namespace PrivacyProtector
             try
             {
                 Interop.classes.PPEncoderObject.PassStrength strength ;
-                if (m_data.PasswordType == PPEncoderObject.PassType.ppfPassword)
+                if (m_data.PasswordType == PPEncoderObject.PassType.ptString)
                 {
                     string s;
                     if (m_data.IsPasswordVisible )
@@ -278,17 +275,17 @@ namespace PrivacyProtector
                     else
                         s = Password1.Password;
 
-                    strength = PPApp.Instance.GetPasswordStrength(s, PPEncoderObject.PassType.ppfPassword);
+                    strength = PPApp.Instance.GetPasswordStrength(s, PPEncoderObject.PassType.ptString);
                     passwordStrengthControl.SetStrength(strength);
                 }
-                else if (m_data.PasswordType == PPEncoderObject.PassType.ppfKeyFile)
+                else if (m_data.PasswordType == PPEncoderObject.PassType.ptUri)
                 {
-                    strength = PPApp.Instance.GetPasswordStrength(m_data.PasswordFileString, PPEncoderObject.PassType.ppfKeyFile);
+                    strength = PPApp.Instance.GetPasswordStrength(m_data.PasswordFileString, PPEncoderObject.PassType.ptUri);
                     passwordStrengthControl.SetStrength(strength);
                 }
                 else
                 {
-                    strength = PPApp.Instance.GetPasswordStrength(m_data.PasswordDriveString, PPEncoderObject.PassType.ppfKeyDrive);
+                    strength = PPApp.Instance.GetPasswordStrength(m_data.PasswordDriveString, PPEncoderObject.PassType.ptDrive);
                     passwordStrengthControl.SetStrength(strength);
                 }
             }

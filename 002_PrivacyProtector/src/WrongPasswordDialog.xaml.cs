@@ -26,7 +26,7 @@ namespace PrivacyProtector
 		public WrongPasswordDialog()
         {
 			m_sPassword = "";
-			m_passwordType = PPEncoderObject.PassType.PasswordString;
+			m_passwordType = PPEncoderObject.PassType.ptString;
 			m_nResult = -1;
 			try
 			{
@@ -47,7 +47,7 @@ namespace PrivacyProtector
 
 		/// <summary>
 		/// Blocks until the dialog closes. Returns 1 with the password or key file path, otherwise
-		/// -1 with an empty password of type PasswordString.
+		/// -1 with an empty password of type ptString.
 		/// </summary>
 		public int HandleShowModal(Window parent, out String sPassword, out PPEncoderObject.PassType nPasswordType)
 		{
@@ -72,14 +72,14 @@ namespace PrivacyProtector
 		{
 			m_nResult = -1;
 			m_sPassword = "";
-			m_passwordType = PPEncoderObject.PassType.PasswordString;
+			m_passwordType = PPEncoderObject.PassType.ptString;
 			Close();
 		}
 
 		private void OKButton_Click(object sender, EventArgs e)
 		{
 			m_sPassword = Password.Password;
-			m_passwordType = PPEncoderObject.PassType.PasswordString;
+			m_passwordType = PPEncoderObject.PassType.ptString;
 			m_nResult = 1;
 			Close();
 		}
@@ -88,7 +88,7 @@ namespace PrivacyProtector
 		{
 			m_nResult = -1;
 			m_sPassword = "";
-			m_passwordType = PPEncoderObject.PassType.PasswordString;
+			m_passwordType = PPEncoderObject.PassType.ptString;
 			Close();
 		}
 
@@ -100,10 +100,10 @@ namespace PrivacyProtector
 
 		private void ButtonSelectFile_Click(object sender, RoutedEventArgs e)
 		{
-			// The key file path goes back in place of the password, and the FilePath type tells
+			// The key file path goes back in place of the password, and the ptUri type tells
 			// the caller how to read it.
 			m_sPassword = MainWindow.Instance.HandleSelectFile("(*.*)|*.*", Globals.OPENFILE_WRONGPASSWORD_FILE);
-			m_passwordType = PPEncoderObject.PassType.FilePath;
+			m_passwordType = PPEncoderObject.PassType.ptUri;
 			m_nResult = 1;
 			Close();
 		}

@@ -15,7 +15,7 @@ namespace PrivacyProtector
     using PrivacyProtector.wizard.controls;
 
 
-    public partial class CreatePasswordDiscWindow : System.Windows.Controls.UserControl
+    public partial class CreatePasswordDiscWindow : global::System.Windows.Controls.UserControl
     {
         /// <summary>
         /// Drive list wrapper; its item collection decides whether the "No drive found." caption is
@@ -42,7 +42,7 @@ namespace PrivacyProtector
         /// Runs on every add, remove or reset of the drive items, so the caption follows the list
         /// as drives come and go.
         /// </summary>
-        void ListViewItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        void ListViewItems_CollectionChanged(object sender, global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             // Caption visible when num. drives == 0
             if (m_DriveListView.ListViewItems.Count == 0)
@@ -60,7 +60,7 @@ namespace PrivacyProtector
             m_DriveListView.UpdateDrives();
         }
 
-        private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void UserControl_Loaded(object sender, global::System.Windows.RoutedEventArgs e)
         {
             // The caption is only toggled by collection changes, so the list is filled on load to
             // get it shown or hidden.

@@ -15,7 +15,6 @@ using Ash_Lang2.Interop;
 using Adav2.Interop;
 
 using Peru;
-using PrivacyProtector.wizard.classes.Wizards;
 using Common.Logging.Interfaces;
 
 namespace PrivacyProtector

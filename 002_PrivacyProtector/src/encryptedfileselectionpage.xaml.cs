@@ -18,7 +18,6 @@ using Common.Wizard.Interfaces;
 
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using PrivacyProtector.wizard.classes.Wizards;
 
 namespace PrivacyProtector
 {

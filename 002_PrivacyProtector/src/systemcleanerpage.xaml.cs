@@ -69,7 +69,7 @@ namespace PrivacyProtector
 
 			// Only successful or conditionally successful cleans change the tree; any other result
 			// leaves the item in place so it stays visible.
-			if(nResult != CleanerResult.CleanerResultOK && nResult != CleanerResult.CleanerResultConditionalOK)
+			if(nResult != CleanerResult.cr_ok && nResult != CleanerResult.cr_DelayToReboot)
 				return;
 
 			// Ids encode their group in the thousands: for 3042 the group id is (3042 / 1000) *
@@ -268,18 +268,18 @@ namespace PrivacyProtector
 			{
 				switch (state)
 				{
-					case CleanerState.CleanerStateObjectBeginScan:
+					case CleanerState.cs_BeginClean:
 						this.CleanSystemBackgroundWorker_BeginScan(sText, fValue);
 						break;
 
-					case CleanerState.CleanerStateCleanGroupEnd:
+					case CleanerState.cs_GroupEndClean:
 						this.CleanSystemBackgroundWorker_HandleGroupObjectEnd(nUniqueId, sText, fValue, (CleanerResult)nValue, true);
 						break;
-					case CleanerState.CleanerStateCleanObjectEnd:
+					case CleanerState.cs_ObjectEndClean:
 						this.CleanSystemBackgroundWorker_HandleGroupObjectEnd(nUniqueId, sText, fValue, (CleanerResult)nValue, false);
 						break;
 
-					case CleanerState.CleanerStateCleanUpdateItemCount:	
+					case CleanerState.cs_ObjectUpdateClean:	
 						this.CleanSystemBackgroundWorker_UpdateObjectCounter(nUniqueId, sText, fValue, nValue);
 						break;
 
@@ -287,10 +287,10 @@ namespace PrivacyProtector
 						this.CleanSystemBackgroundWorker_ChangeActionText(sText, fValue);
 						break;
 
-					case CleanerState.CleanerStateCleanNewGroup:		
+					case CleanerState.cs_NewGroupClean:		
 						this.CleanSystemBackgroundWorker_NewGroup(nUniqueId, sText, fValue);
 						break;
-					case CleanerState.CleanerStateCleanNewObject:		
+					case CleanerState.cs_NewObjectClean:		
 						this.CleanSystemBackgroundWorker_NewObject(nUniqueId, sText, fValue, (PrivacyLevel)nValue);
 						break;
 				}
@@ -314,18 +314,18 @@ namespace PrivacyProtector
 			{
 				switch (state)
 				{
-					case CleanerState.CleanerStateScanBeginScan:
+					case CleanerState.cs_BeginScan:
 						this.ScanSystemBackgroundWorker_BeginScan(sText, fValue);
 						break;
 
-					case CleanerState.CleanerStateGroupEnd:
+					case CleanerState.cs_GroupEndScan:
 						this.ScanSystemBackgroundWorker_HandleGroupObjectEnd(nUniqueId, sText, fValue, nValue, true);
 						break;
-					case CleanerState.CleanerStateObjectEnd:
+					case CleanerState.cs_ObjectEndScan:
 						this.ScanSystemBackgroundWorker_HandleGroupObjectEnd(nUniqueId, sText, fValue, nValue, false);
 						break;
 
-					case CleanerState.CleanerStateUpdateItemCount:	
+					case CleanerState.cs_ObjectUpdateScan:	
 						this.ScanSystemBackgroundWorker_UpdateObjectCounter(nUniqueId, sText, fValue, nValue);
 						break;
 
@@ -333,10 +333,10 @@ namespace PrivacyProtector
 						this.ScanSystemBackgroundWorker_ChangeActionText(sText, fValue);
 						break;
 
-					case CleanerState.CleanerStateNewGroup:		
+					case CleanerState.cs_NewGroupScan:		
 						this.ScanSystemBackgroundWorker_NewGroup(nUniqueId, sText, fValue);
 						break;
-					case CleanerState.CleanerStateNewObject:		
+					case CleanerState.cs_NewObjectScan:		
 						this.ScanSystemBackgroundWorker_NewObject(nUniqueId, sText, fValue, (PrivacyLevel)nValue);
 						break;
 				}
@@ -602,7 +602,7 @@ namespace PrivacyProtector
 			criticalMenuItem.Click += delegate (object s2, RoutedEventArgs e2)
 			{
 				List<PrivacyLevel> levels = new List<PrivacyLevel>();
-				levels.Add(PrivacyLevel.PrivacyLevelCritical);
+				levels.Add(PrivacyLevel.pl_critical);
 				this.selectLevels(levels);
 			};
 			contextMenu.Items.Add(criticalMenuItem);
@@ -612,8 +612,8 @@ namespace PrivacyProtector
 			criticalAndDubiousMenuItem.Click += delegate (object s2, RoutedEventArgs e2)
 			{
 				List<PrivacyLevel> levels = new List<PrivacyLevel>();
-				levels.Add(PrivacyLevel.PrivacyLevelCritical);
-				levels.Add(PrivacyLevel.PrivacyLevelDubious);
+				levels.Add(PrivacyLevel.pl_critical);
+				levels.Add(PrivacyLevel.pl_dubious);
 				this.selectLevels(levels);
 			};
 			contextMenu.Items.Add(criticalAndDubiousMenuItem);

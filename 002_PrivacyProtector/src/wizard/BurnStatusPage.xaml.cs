@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using PrivacyProtector.wizard.classes;
 using Common.Wizard.Interfaces;
 using Adav2.Interop.Types;
-using Ash_Lang2.Interop.Classes;
 
 namespace PrivacyProtector.wizard
 {

@@ -83,17 +83,17 @@ namespace PrivacyProtector.wizard
             {
                 string sStatusString = "";
 
-                if (state == DeleteStatustype.eListcheck)
+                if (state == DeleteStatustype.dst_UseFileAsStateText)
                 {
                     // During the list check the text passed in is shown as is. In the wipe and
                     // delete states %NAME% is replaced by the bare file name taken from the path.
                     sStatusString = sFileName;
                 }
-                else if (state == DeleteStatustype.eWipeFile)
+                else if (state == DeleteStatustype.dst_wipe)
                 {
                     sStatusString = Lang._("PrivacyProtector.wizard.WipeFile.Name", "Wiping file '%NAME%'");
                 }
-                else if (state == DeleteStatustype.eDeleteFile)
+                else if (state == DeleteStatustype.dst_delete)
                 {
                     sStatusString = Lang._("PrivacyProtector.wizard.DeleteFile.Name", "Deleting file '%NAME%'");
                 }

@@ -14,13 +14,11 @@ using Peru;
 using PrivacyProtector.classes;
 using PrivacyProtector.wizard.classes;
 
-using PrivacyProtector.wizard.classes.Wizards;
 
 using System.Windows.Forms;
 
 using Common;
 
-using PrivacyProtector.wizard.classes.fileCollector;
 using Common.Wizard.Interfaces;
 
 namespace PrivacyProtector.wizard
@@ -327,7 +325,7 @@ Do you really want to delete the security key file?");
                 {
                     String str_num   = "";
                     String str_units = "";
-                    utils.common.bytesToDisplayData(nFileSize, ref str_num, ref str_units);
+                    PrivacyProtector.classes.utils.common.bytesToDisplayData(nFileSize, ref str_num, ref str_units);
                     ArchiveSizeLabelValue.Content = str_num;
                     ArchiveSizeLabelUnit.Content  = str_units;
 

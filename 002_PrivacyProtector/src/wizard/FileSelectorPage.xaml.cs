@@ -16,7 +16,6 @@ using System.Windows.Threading;
 
 using Common;
 
-using toolsresources = PrivacyProtector.LangResources;
 using Uri = Peru.Uri;
 
 namespace PrivacyProtector.wizard

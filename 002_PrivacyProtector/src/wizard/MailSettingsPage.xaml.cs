@@ -6,7 +6,6 @@ using System.Windows.Controls;
 
 using Common;
 
-using toolsresources = PrivacyProtector.LangResources;
 
 using PrivacyProtector.wizard.classes;
 

@@ -223,23 +223,23 @@ namespace PrivacyProtector.wizard
             {
                 switch (nType)
                 {
-                    case Statustype.STATUS_SETPROGRESS:
+                    case Statustype.st_DoProgress:
                         CryptingBackgroundWorker_DoProgress(fValue1, fValue2);
                         break;
-                    case Statustype.STATUS_BEGINACTION:
+                    case Statustype.st_BeginAction:
                         CryptingBackgroundWorker_BeginAction(sender, fValue1, fValue2, sText);
                         break;
-                    case Statustype.STATUS_ENDACTION:
+                    case Statustype.st_EndAction:
                         CryptingBackgroundWorker_EndAction();
                         break;
-                    case Statustype.STATUS_CHANGEACTIONTEXT:
+                    case Statustype.st_ChangeActionText:
                     case Statustype.STATUS_ENDOFDIR:
                     case Statustype.STATUS_BEGINCRYPT:
                     case Statustype.STATUS_BEGINDECRYPT:
                     case Statustype.STATUS_BEGINDELETE:
                         CryptingBackgroundWorker_ChangeActionText(sText);
                         break;
-                    case Statustype.STATUS_SKIPPEDACTIONS:
+                    case Statustype.st_SkippedActions:
                         CryptingBackgroundWorker_SkippedActions(fValue1, fValue2);
                         break;
                 }

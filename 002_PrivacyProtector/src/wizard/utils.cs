@@ -10,10 +10,7 @@ using System.Security.Cryptography;
 using Microsoft.Win32;
 using Ash_Lang2.Interop;
 using PrivacyProtector.classes;
-using PrivacyProtector.Interop.controls;
 using PrivacyProtector.Interop.classes;
-using PrivacyProtector.Interop.elements;
-using Ash_Inet2.Interop;
 using Peru;
 using Uri = Peru.Uri;
 

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Ash_Lang2.wpf.helper;
 using Common;
 
 namespace PrivacyProtector.wizard.ProcessWatch

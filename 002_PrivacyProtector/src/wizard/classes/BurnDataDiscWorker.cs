@@ -133,8 +133,8 @@ namespace PrivacyProtector.wizard.classes
                 log.Info("AdavHelper - start writing disc");
 
                 project = new DataDiscProject();
-                project.WriteMode = Constants.DefaultDataBurnOptions.WriteMode;
-                project.UDFVersion = Constants.DefaultDataBurnOptions.UDFVersion;
+                project.WriteMode = Adav2.Interop.Constants.DefaultDataBurnOptions.WriteMode;
+                project.UDFVersion = Adav2.Interop.Constants.DefaultDataBurnOptions.UDFVersion;
 
                 project.SetDestDisc(m_data.SelectedDestinationDrive.Disc);
                 project.SetWriteSpeed(

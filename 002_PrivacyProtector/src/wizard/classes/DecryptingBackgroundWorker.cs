@@ -32,7 +32,7 @@ namespace PrivacyProtector.wizard.classes
             m_Decryptiondata.IsAborted = false;
 
             if (CancellationPending) return;
-            handleStatusProgressMessage(PrivacyProtector.Interop.classes.Statustype.st_ProgressBarText, 0, 0,
+            handleStatusProgressMessage(PrivacyProtector.Interop.classes.Statustype.st_InitializeEncoder, 0, 0,
                 Ash_Lang2.Interop.Lang.@_("PrivacyProtector.wizard.Decrypting.Initialize", "Initialize decryption..."));
 
 
@@ -113,7 +113,7 @@ namespace PrivacyProtector.wizard.classes
 
 
                 // Values 1, 1 show the progress as complete whatever the outcome.
-                handleStatusProgressMessage(PrivacyProtector.Interop.classes.Statustype.st_ProgressBarText2Result, 1, 1, sResult);
+                handleStatusProgressMessage(PrivacyProtector.Interop.classes.Statustype.st_FinishedEncoder, 1, 1, sResult);
 
 
                 log.Info("DecryptingWorker ended");

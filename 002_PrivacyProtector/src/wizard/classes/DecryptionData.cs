@@ -4,8 +4,6 @@ using System.ComponentModel;
 using Ash_Lang2.Interop;
 
 using Common;
-using Common.Classes;
-using Common.ExtendedLogging.Interfaces;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 
@@ -299,19 +297,19 @@ namespace PrivacyProtector.wizard.classes
         {
             get
             {
-                PPEncoderObject.PassType eType = PPEncoderObject.PassType.String;
+                PPEncoderObject.PassType eType = PPEncoderObject.PassType.ptString;
                 if (m_bPassWordIsFile)
-                    eType = PPEncoderObject.PassType.File;
+                    eType = PPEncoderObject.PassType.ptUri;
                 else if (m_bPassWordIsDrive)
-                    eType = PPEncoderObject.PassType.Drive;
+                    eType = PPEncoderObject.PassType.ptDrive;
                 return eType;
             }
             set
             {
                 PPEncoderObject.PassType eType = value;
-                m_bPassWordIsString = eType == PPEncoderObject.PassType.String;
-                m_bPassWordIsFile = eType == PPEncoderObject.PassType.File;
-                m_bPassWordIsDrive = eType == PPEncoderObject.PassType.Drive;
+                m_bPassWordIsString = eType == PPEncoderObject.PassType.ptString;
+                m_bPassWordIsFile = eType == PPEncoderObject.PassType.ptUri;
+                m_bPassWordIsDrive = eType == PPEncoderObject.PassType.ptDrive;
                 notifyPropertyChanged("PasswordType");
                 notifyPropertyChanged("PasswordIsStringType");
                 notifyPropertyChanged("PasswordIsFileType");

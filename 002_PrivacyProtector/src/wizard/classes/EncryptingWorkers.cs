@@ -5,7 +5,6 @@ using System.Windows;
 using PrivacyProtector.Interop.classes;
 using System.Diagnostics;
 using Peru;
-using Peru.Shell;
 using Ash_Lang2.Interop;
 using Common;
 using Common.Mailer;
@@ -44,7 +43,7 @@ namespace PrivacyProtector.wizard.classes
             m_Encryptiondata.IsAborted = false;
             if (CancellationPending)
                 return;
-            handleStatusProgressMessage(Statustype.stInitializing, 0, 0, Lang._("PrivacyProtector.wizard.Encrypting.Initialize", "Initialize encryption..."));
+            handleStatusProgressMessage(Statustype.st_InitializeEncoder, 0, 0, Lang._("PrivacyProtector.wizard.Encrypting.Initialize", "Initialize encryption..."));
             string sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedSuccess", "The encryption and sending the mail has been successful.");
             try
             {
@@ -149,7 +148,7 @@ namespace PrivacyProtector.wizard.classes
                     if (m_Encryptiondata.LastError > 0)
                     {
                         log.Info("EncryptAndMailWorker preparing mail");
-                        handleStatusProgressMessage(Statustype.stInitializingSending, 0, 0, Lang._("PrivacyProtector.wizard.SendingMail.Initialize", "Initialize mail..."));
+                        handleStatusProgressMessage(Statustype.st_StartMail, 0, 0, Lang._("PrivacyProtector.wizard.SendingMail.Initialize", "Initialize mail..."));
                         Mailer mailer = new Mailer();
                         mailer.AddTORecipient(m_Encryptiondata.ReceipientString);
                         mailer.SetSubject(m_Encryptiondata.SubjectString);
@@ -211,7 +210,7 @@ namespace PrivacyProtector.wizard.classes
                 m_Encryptiondata.LastError = -555;
             }
 
-            handleStatusProgressMessage(Statustype.stMailFinished, 1, 1, sSentenceFinish);
+            handleStatusProgressMessage(Statustype.st_FinishedMail, 1, 1, sSentenceFinish);
         }
         #region *** IDeleteProgressHandler ***
         /// <summary>
@@ -267,7 +266,7 @@ namespace PrivacyProtector.wizard.classes
             m_Encryptiondata.IsAborted = false;
             if (CancellationPending)
                 return;
-            handleStatusProgressMessage(Statustype.stInitializing, 0, 0, Lang._("PrivacyProtector.wizard.Encryption.Initialize", "Initialize encryption..."));
+            handleStatusProgressMessage(Statustype.st_InitializeEncoder, 0, 0, Lang._("PrivacyProtector.wizard.Encryption.Initialize", "Initialize encryption..."));
             try
             {
                 m_Encryptiondata.CleanDeleteFileProblemList();
@@ -394,7 +393,7 @@ namespace PrivacyProtector.wizard.classes
                     sSentenceFinish = Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
             }
 
-            handleStatusProgressMessage(Statustype.stEncryptionFinished, 1, 1, sSentenceFinish);
+            handleStatusProgressMessage(Statustype.st_FinishedEncoder, 1, 1, sSentenceFinish);
         }
 
         #region *** IDeleteProgressHandler ***

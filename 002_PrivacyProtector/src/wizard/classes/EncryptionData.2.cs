@@ -71,13 +71,13 @@ namespace PrivacyProtector.wizard.classes
 
             // The password type is read without the registry prefix, so it is shared by every
             // wizard that uses this class, unlike the other flags.
-            var passTypeFromRegistry = (PPEncoderObject.PassType)PPApp.Instance.LoadInt(Globals.REG_ENCRYPT_PASSWORDTYPE, (int)PPEncoderObject.PassType.String);
+            var passTypeFromRegistry = (PPEncoderObject.PassType)PPApp.Instance.LoadInt(Globals.REG_ENCRYPT_PASSWORDTYPE, (int)PPEncoderObject.PassType.ptString);
 
             // Exactly one of the three password flags ends up true; a stored value matching no
             // type leaves all three false, and PasswordType then reads as String.
-            m_bPassWordIsString = (passTypeFromRegistry == PPEncoderObject.PassType.String);
-            m_bPassWordIsFile = (passTypeFromRegistry == PPEncoderObject.PassType.File);
-            m_bPassWordIsDrive = (passTypeFromRegistry == PPEncoderObject.PassType.Drive);
+            m_bPassWordIsString = (passTypeFromRegistry == PPEncoderObject.PassType.ptString);
+            m_bPassWordIsFile = (passTypeFromRegistry == PPEncoderObject.PassType.ptUri);
+            m_bPassWordIsDrive = (passTypeFromRegistry == PPEncoderObject.PassType.ptDrive);
             // Built last because the name depends on the self-extract flag loaded just above,
             // which decides between ".exe" and the archive extension.
             m_outputFilename = GenerateDefaultName(true, m_MakeSelfExtract);
@@ -95,9 +95,9 @@ namespace PrivacyProtector.wizard.classes
 
             // String is the fallback; File wins over Drive if both flags were somehow set,
             // matching the order in PasswordType.
-            var passTypeFromRegistry = PPEncoderObject.PassType.String;
-            if (m_bPassWordIsFile) passTypeFromRegistry = PPEncoderObject.PassType.File;
-            else if (m_bPassWordIsDrive) passTypeFromRegistry = PPEncoderObject.PassType.Drive;
+            var passTypeFromRegistry = PPEncoderObject.PassType.ptString;
+            if (m_bPassWordIsFile) passTypeFromRegistry = PPEncoderObject.PassType.ptUri;
+            else if (m_bPassWordIsDrive) passTypeFromRegistry = PPEncoderObject.PassType.ptDrive;
             PPApp.Instance.StoreInt(Globals.REG_ENCRYPT_PASSWORDTYPE, (int)passTypeFromRegistry);
         }
 
@@ -479,17 +479,17 @@ namespace PrivacyProtector.wizard.classes
         {
             get
             {
-                var passTypeFromRegistry = PPEncoderObject.PassType.String;
-                if (m_bPassWordIsFile) passTypeFromRegistry = PPEncoderObject.PassType.File;
-                else if (m_bPassWordIsDrive) passTypeFromRegistry = PPEncoderObject.PassType.Drive;
+                var passTypeFromRegistry = PPEncoderObject.PassType.ptString;
+                if (m_bPassWordIsFile) passTypeFromRegistry = PPEncoderObject.PassType.ptUri;
+                else if (m_bPassWordIsDrive) passTypeFromRegistry = PPEncoderObject.PassType.ptDrive;
                 return passTypeFromRegistry;
             }
             set
             {
                 var type = value;
-                m_bPassWordIsString = (type == PPEncoderObject.PassType.String);
-                m_bPassWordIsFile = (type == PPEncoderObject.PassType.File);
-                m_bPassWordIsDrive = (type == PPEncoderObject.PassType.Drive);
+                m_bPassWordIsString = (type == PPEncoderObject.PassType.ptString);
+                m_bPassWordIsFile = (type == PPEncoderObject.PassType.ptUri);
+                m_bPassWordIsDrive = (type == PPEncoderObject.PassType.ptDrive);
 
                 notifyPropertyChanged("PasswordType");
                 notifyPropertyChanged("PasswordIsStringType");

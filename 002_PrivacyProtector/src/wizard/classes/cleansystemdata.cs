@@ -2,7 +2,6 @@ using System.ComponentModel;
 using PrivacyProtector.Interop.classes;
 using Common.Logging;
 using Common.Logging.Classes;
-using PrivacyProtector.settings;
 
 namespace PrivacyProtector.wizard.classes
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows;
 
 using Common;
-using Common.Classes;
-using Common.ExtendedLogging.Interfaces;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 

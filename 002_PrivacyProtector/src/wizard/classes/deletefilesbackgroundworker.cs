@@ -7,7 +7,6 @@ using Ash_Lang2.Interop;
 
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using Common.ExtendedLogging.Interfaces;
 
 using Uri = Peru.Uri;
 

@@ -4,8 +4,6 @@ using PrivacyProtector.Interop.classes;
 
 using Common.Logging;
 using Common.Logging.Classes;
-using PrivacyProtector.settings;
-using Ash_Inet2.Interop;
 
 
 namespace PrivacyProtector.wizard.classes
