@@ -8,7 +8,7 @@ using PrivacyProtector.classes;
 namespace PrivacyProtector
 {
     /// <summary>
-    /// Starts the main window (App.xaml) with what the command line asks for, and writes a crash
+    /// Starts the main window with what the command line asks for, and writes a crash
     /// log into the log folder when the program dies of an exception.
     /// </summary>
     public partial class App : Application
@@ -34,6 +34,7 @@ namespace PrivacyProtector
                 else if (m_sOpenFile.Length == 0 && !sArg.StartsWith("/"))
                     m_sOpenFile = sArg;
             }
+            new MainWindow().Show();
         }
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

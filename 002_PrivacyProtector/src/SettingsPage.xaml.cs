@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Ash_Lang2.Interop;
-using PrivacyProtector.classes;
 using PrivacyProtector.Interop.classes;
 
 namespace PrivacyProtector
@@ -21,19 +20,18 @@ namespace PrivacyProtector
             WeeklyScanCheckBox.Content = Lang._("PrivacyProtector.SettingsPage.WeeklyScan", "Remind me every week to scan the system");
             DebugLogCheckBox.Content = Lang._("PrivacyProtector.SettingsPage.DebugLog", "Debug log (takes effect at the next start)");
 
-            // The first start schedules the task, so it counts as scheduled until turned off here.
-            WeeklyScanCheckBox.IsChecked = PPApp.Instance.LoadBool(Globals.REG_WEEKLYSCAN, true);
+            WeeklyScanCheckBox.IsChecked = PPApp.Instance.IsWeeklyTaskRegistered;
             DebugLogCheckBox.IsChecked = MainWindow.Instance.LoadBool(DEBUGLOG_KEY, false);
         }
 
         private void WeeklyScanCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            bool bSchedule = WeeklyScanCheckBox.IsChecked == true;
-            if (bSchedule)
+            if (WeeklyScanCheckBox.IsChecked == true)
                 PPApp.Instance.RegisterWeeklyTask();
             else
                 PPApp.Instance.RemoveWeeklyTask();
-            PPApp.Instance.StoreBool(Globals.REG_WEEKLYSCAN, bSchedule);
+            // Shows whether the scheduler took the change.
+            WeeklyScanCheckBox.IsChecked = PPApp.Instance.IsWeeklyTaskRegistered;
         }
 
         private void DebugLogCheckBox_Click(object sender, RoutedEventArgs e)

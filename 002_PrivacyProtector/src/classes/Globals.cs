@@ -14,7 +14,6 @@ namespace PrivacyProtector.classes
         public const string REG_WINDOW_MAXIMIZED = @"Window\Maximized";
         public const string REG_FIRSTSTART = "FirstStart";
         public const string REG_CURRENT_LANGUAGE = "CurrentLanguage";
-        public const string REG_WEEKLYSCAN = "WeeklyScan";
 
         // wizard data prefixes
         public const string REG_ENCRYPT_BASEKEY = @"Encrypt\";
