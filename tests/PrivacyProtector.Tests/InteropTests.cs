@@ -207,6 +207,8 @@ namespace PrivacyProtector.Tests
         public void ScansAndCleansTheUsersTraces()
         {
             string sTmp = Environment.GetEnvironmentVariable("TMPDIR"), sHome = Environment.GetEnvironmentVariable("HOME");
+            // The settings file's place is fixed when PPApp is first made: not in this test's HOME.
+            Assert.NotNull(PPApp.Instance);
             Environment.SetEnvironmentVariable("TMPDIR", At("tmp"));
             Environment.SetEnvironmentVariable("HOME", At("home"));
             try

@@ -149,12 +149,12 @@ namespace PrivacyProtector.wizard.classes
 
             string fileNumberPostfix = "";
             int count = 1;
-            var destUri = Pathes.NativePathToUri(DestinationFolderString + sRet + fileNumberPostfix + sExtension);
+            var destUri = new Uri(DestinationFolderUri, Pathes.NativePathToUri(sRet + fileNumberPostfix + sExtension));
             // At most 99 numbered names are tried so the loop always ends.
             while (Peru.System.FileExists(destUri) && count < 100)
             {
                 fileNumberPostfix = "(" + count.ToString() + ")";
-                destUri = Pathes.NativePathToUri(DestinationFolderString + sRet + fileNumberPostfix + sExtension);
+                destUri = new Uri(DestinationFolderUri, Pathes.NativePathToUri(sRet + fileNumberPostfix + sExtension));
                 count++;
             }
 

@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
+using Adav2.Interop;
+using PrivacyProtector.classes;
+using PrivacyProtector.Interop.classes;
+using PrivacyProtector.wizard.classes;
+using Xunit;
+using PassType = PrivacyProtector.Interop.classes.PPEncoderObject.PassType;
+using Stat = PrivacyProtector.wizard.classes.StatisticsManager.StatisticType;
+using Uri = Peru.Uri;
+
+namespace PrivacyProtector.Tests
+{
+    internal static class Jobs
+    {
+        private static readonly ConcurrentDictionary<string, Assembly> s_aWpfTypes = new ConcurrentDictionary<string, Assembly>();
+
+        // The wizards' data classes keep System.Windows.Visibility fields and wizard.utils names
+        // System.Windows.DependencyObject, but WPF is not on this machine: those two are made here.
+        [ModuleInitializer]
+        internal static void ProvideWpfTypes()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string sName = new AssemblyName(e.Name).Name;
+                return sName == "PresentationCore" || sName == "WindowsBase" ? s_aWpfTypes.GetOrAdd(sName, MakeWpfTypes) : null;
+            };
+        }
+
+        private static Assembly MakeWpfTypes(string sName)
+        {
+            AssemblyBuilder assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName(sName), AssemblyBuilderAccess.Run);
+            ModuleBuilder module = assembly.DefineDynamicModule(sName);
+            if (sName == "WindowsBase")
+            {
+                module.DefineType("System.Windows.DependencyObject", TypeAttributes.Public).CreateType();
+                return assembly;
+            }
+            EnumBuilder visibility = module.DefineEnum("System.Windows.Visibility", TypeAttributes.Public, typeof(int));
+            visibility.DefineLiteral("Visible", 0);
+            visibility.DefineLiteral("Hidden", 1);
+            visibility.DefineLiteral("Collapsed", 2);
+            visibility.CreateType();
+            return assembly;
+        }
+
+        internal static Uri MakeFile(string sPath, string sText)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(sPath));
+            File.WriteAllText(sPath, sText);
+            return new Uri(sPath);
+        }
+
+        // What FileCollectorBackgroundWorker does with the selection.
+        internal static void Collect(FileSelectorData data, params Uri[] aSelection)
+        {
+            data.SetInputFileList(aSelection.ToList());
+            foreach (Uri uri in aSelection)
+            {
+                if (uri.IsFolder)
+                    CollectFolder(data, uri);
+                else
+                    data.AddFileToOutputList(uri);
+            }
+        }
+
+        private static void CollectFolder(FileSelectorData data, Uri folder)
+        {
+            if (!data.AddFolderToOutputList(folder))
+                return;
+            foreach (string sEntry in Directory.GetFileSystemEntries(folder.LocalPath).OrderBy(s => s, StringComparer.Ordinal))
+            {
+                if (Directory.Exists(sEntry))
+                    CollectFolder(data, new Uri(sEntry));
+                else
+                    data.AddFileToOutputList(new Uri(sEntry));
+            }
+        }
+
+        // The encoder steps of EncryptingBackgroundWorker; its LastError.
+        internal static int Encrypt(EncryptionData data, Handler handler)
+        {
+            Assert.True(data.CheckEncryptionPossible());
+            using (PPEncoderObject encoder = PPApp.Instance.CreateEncoderObject())
+            {
+                int nResult = encoder.Init(handler, handler, handler, handler);
+                if (nResult >= 0)
+                    nResult = encoder.StartTask(data.DestinationUri, data.Compress, data.MakeSelfExtract, data.Verify);
+                if (nResult > 0)
+                    nResult = encoder.SetPassword(data.ResultPassword, data.PasswordType);
+                if (nResult > 0)
+                    nResult = encoder.SetBaseFolder(data.BaseUri);
+                foreach (Uri file in data.GetOutputFileListOk())
+                    nResult = nResult > 0 ? encoder.AddFile(file) : nResult;
+                if (nResult > 0)
+                {
+                    nResult = encoder.DoTask();
+                    encoder.DeInit();
+                }
+                return nResult;
+            }
+        }
+
+        // The decoder steps of DecryptingBackgroundWorker, for a DecryptionData set up as
+        // doDecryptDataWizard sets it up.
+        internal static int Decrypt(Uri archive, Uri destination, string sPassword, PassType passwordType, Handler handler)
+        {
+            DecryptionData data = new DecryptionData(Globals.REG_DECRYPT_BASEKEY);
+            data.InitDefaultValues();
+            data.SourceFileUri = archive;
+            data.DestinationFolderUri = destination;
+            data.PasswordString = sPassword;
+            data.PasswordDriveString = sPassword;
+            data.PasswordIsDriveType = passwordType == PassType.ptDrive;
+            Assert.True(data.Check());
+            using (PPDecoderObject decoder = PPApp.Instance.CreateDecoderObject())
+            {
+                int nResult = decoder.Init(handler, handler, handler, handler, handler);
+                return nResult >= 0 ? decoder.DoTask(data.SourceFileUri, data.ResultPassword, data.PasswordType, data.DestinationFolderUri) : nResult;
+            }
+        }
+    }
+
+    public class JobTests : IDisposable
+    {
+        private readonly string m_sDir = Directory.CreateTempSubdirectory("jobs").FullName;
+        private readonly Handler m_Handler = new Handler();
+
+        public void Dispose() { Directory.Delete(m_sDir, true); }
+
+        private string At(string sRelative) { return Path.Combine(m_sDir, sRelative); }
+
+        private Uri Archive(string sRelative) { return Jobs.MakeFile(At(sRelative), "PPROTARC and more"); }
+
+        [Fact]
+        public void EncryptsTheCollectedSelectionAndDecryptsItBack()
+        {
+            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
+            data.InitDefaultValues();
+            Uri note = Jobs.MakeFile(At("src/note.txt"), "note");
+            Jobs.MakeFile(At("src/docs/a.txt"), "first");
+            Jobs.MakeFile(At("src/docs/sub dir/ü b.txt"), new string('x', 100000));
+            Archive("src/docs/old.ppx");
+            Jobs.Collect(data, new Uri(At("src/docs")), note);
+            data.BaseUri = new Uri(At("src"));
+            data.AutoInitDefaultName();
+            data.DestinationFolderUri = new Uri(At("out"));
+            Directory.CreateDirectory(At("out"));
+            data.AutocorrectFileName(data.MakeSelfExtract, false);
+            data.PasswordType = PassType.ptString;
+            data.PasswordString = "Pässword 1";
+
+            // An archive already in the selection is left out, and so is its size.
+            Assert.Equal(new[] { At("src/docs/old.ppx") }, data.GetOutputFileListEncrypted().Select(u => u.LocalPath));
+            Assert.Equal(100009, data.GetOutputFileListOkSize());
+            Assert.Equal(At("out/My archive.ppx"), data.DestinationUri.LocalPath);
+            Assert.Equal(3, Jobs.Encrypt(data, m_Handler));
+            Assert.True(PPApp.Instance.IsEncryptedFile(data.DestinationUri));
+
+            Assert.Equal(3, Jobs.Decrypt(data.DestinationUri, new Uri(At("back")), "Pässword 1", PassType.ptString, m_Handler));
+            foreach (string sFile in new[] { "note.txt", "docs/a.txt", "docs/sub dir/ü b.txt" })
+                Assert.Equal(File.ReadAllText(At("src/" + sFile)), File.ReadAllText(At("back/" + sFile)));
+            Assert.False(File.Exists(At("back/docs/old.ppx")));
+        }
+
+        [Fact]
+        public void DeletesTheClassifiedSelectionWithWipe()
+        {
+            DeleteFileData data = new DeleteFileData(Globals.REG_DELETEFILE_BASEKEY);
+            data.InitDefaultValues();
+            data.AllowCollectEncryptedFiles = true;
+            Jobs.MakeFile(At("sel/a.txt"), "12345");
+            Uri archive = Archive("sel/sub/b.ppx");
+            string sKey = Jobs.MakeFile(At("sel/" + Globals.PasswordFilename), "key").LocalPath;
+            Uri osFile = new Uri("/usr/pptests-none/x.txt"), osFolder = new Uri("/usr/share");
+            Jobs.Collect(data, new Uri(At("sel")), osFile, osFolder);
+
+            // A key file goes to its own list even in an OS folder; OS items are only listed.
+            Uri osKey = new Uri("/etc/" + Globals.PasswordFilename);
+            data.AddFileToOutputList(osKey);
+            Assert.Equal(new[] { At("sel/a.txt"), archive.LocalPath }, data.GetOutputFileListOk().Select(u => u.LocalPath));
+            Assert.Equal(new[] { sKey, osKey.LocalPath }, data.GetOutputFileListKeyFiles().Select(u => u.LocalPath));
+            Assert.Equal(new[] { osFile }, data.GetOutputFileListOs());
+            Assert.Equal(new[] { osFolder }, data.GetOutputFolderListOs());
+            Assert.Equal(2, data.GetOutputFolderListOkCount());
+            Assert.Equal(5 + new FileInfo(archive.LocalPath).Length, data.GetOutputFileListOkSize());
+            Assert.True(data.WipeFilesChecked);
+
+            // The steps of DeleteFilesBackgroundWorker: files, then folders last to first.
+            foreach (Uri file in data.GetOutputFileListOk())
+                Assert.Equal(1, PPApp.Instance.HandleDeleteFile(file, data.WipeFilesChecked, data.RebootChecked, m_Handler));
+            List<Uri> aFolders = data.GetOutputFolderListOk();
+            Assert.Equal(1, PPApp.Instance.HandleDeleteFolder1(aFolders[1], false, true, data.RebootChecked, m_Handler));
+            Assert.Equal(-3, PPApp.Instance.HandleDeleteFolder1(aFolders[0], false, true, data.RebootChecked, m_Handler));
+            Assert.Equal(new[] { sKey }, Directory.GetFileSystemEntries(At("sel")));
+            Assert.Equal(2, m_Handler.aEvents.Count(s => s.StartsWith("dst_wipe")));
+        }
+
+        [Fact]
+        public void EncryptsToTheTemporaryFolderAndChecksTheDisc()
+        {
+            Assert.True(AdavDriveHelper.IsRecorderInstalled());
+            EncryptionBurnDiscData data = new EncryptionBurnDiscData(Globals.REG_ENCRYPTTODISC_BASEKEY);
+            data.InitDefaultValues();
+            data.DestinationFolderUri = Peru.Pathes.NativePathToUri(m_sDir + "/");
+            Jobs.Collect(data, Jobs.MakeFile(At("disc.txt"), "to disc"));
+            data.BaseUri = new Uri(m_sDir);
+            data.AutoInitDefaultName();
+            data.PasswordType = PassType.ptString;
+            data.PasswordString = "disc password";
+            Assert.Equal(1, Jobs.Encrypt(data, m_Handler));
+
+            DriveItem drive = new DriveItem(ADAV.GetDrive(0));
+            Assert.Equal(0, data.BurnDataSize);
+            data.UdpateFilesToBurnData();
+            Assert.Equal(new FileInfo(At("disc.ppx")).Length, data.BurnDataSize);
+            Assert.True(data.driveOkCheck(drive));
+            Assert.False(data.driveOkCheck(null));
+
+            // An archive larger than the disc does not fit; a new selection forgets its size.
+            using (FileStream stream = File.OpenWrite(data.DestinationUri.LocalPath))
+                stream.SetLength(drive.Disc.CapacityBytes + 1);
+            data.UdpateFilesToBurnData();
+            Assert.False(data.driveOkCheck(drive));
+            data.SetInputFileList(new List<Uri>());
+            Assert.Equal(0, data.BurnDataSize);
+        }
+
+        [Fact]
+        public void EncryptsWithTheKeyFileOfASecurityKeyDrive()
+        {
+            string sDrive = Directory.CreateDirectory(At("stick")).FullName;
+            Uri key = new Uri(Path.Combine(sDrive, Globals.PasswordFilename));
+            UsbManager usb = new UsbManager();
+            Assert.Equal("", usb.GetPasswordPathFromDriveLetter(sDrive));
+            Assert.Equal(1, PPApp.Instance.TryCreatePasswordFile(key));
+            string sKeyPath = usb.GetPasswordPathFromDriveLetter(sDrive + "/");
+            Assert.Equal(key.LocalPath, sKeyPath);
+
+            // What the password page does when the drive is found.
+            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
+            data.InitDefaultValues();
+            Jobs.Collect(data, Jobs.MakeFile(At("src/secret.txt"), "secret"));
+            data.BaseUri = new Uri(At("src"));
+            data.DestinationFolderUri = new Uri(m_sDir);
+            data.AutoInitDefaultName();
+            data.PasswordDriveString = sKeyPath;
+            data.PasswordIsDriveType = true;
+            Assert.Equal(1, Jobs.Encrypt(data, m_Handler));
+
+            Assert.Equal(1, Jobs.Decrypt(data.DestinationUri, new Uri(At("back")), sKeyPath, PassType.ptDrive, m_Handler));
+            Assert.Equal("secret", File.ReadAllText(At("back/secret.txt")));
+            // A new key replaces the old one, which is then needed and gone.
+            Assert.Equal(1, PPApp.Instance.TryCreatePasswordFile(key));
+            Assert.Equal(-1, Jobs.Decrypt(data.DestinationUri, new Uri(At("back2")), sKeyPath, PassType.ptDrive, m_Handler));
+        }
+
+        [Fact]
+        public void KeepsAddsUpAndResetsStatistics()
+        {
+            StatisticsManager statistics = new StatisticsManager();
+            statistics.ResetStatistic();
+            Assert.False(statistics.HasStatistics());
+
+            statistics.UpdateStatistic(Stat.st_encrypt_files, 3, 3000000000);
+            statistics.UpdateStatistic(Stat.st_encrypt_files, 2, 5);
+            statistics.UpdateStatistic(Stat.st_scan_system, 4, 99);
+            Assert.True(statistics.HasStatistics());
+            Assert.Equal(5, statistics.GetFileCountValue(Stat.st_encrypt_files));
+            Assert.Equal(3000000005, statistics.GetDataSizeValue(Stat.st_encrypt_files));
+            Assert.Equal(4, statistics.GetFileCountValue(Stat.st_scan_system));
+            Assert.Equal(0, statistics.GetDataSizeValue(Stat.st_scan_system));
+
+            statistics.ResetStatistic();
+            Assert.False(statistics.HasStatistics());
+            Assert.Equal(0, statistics.GetDataSizeValue(Stat.st_encrypt_files));
+        }
+    }
+}
