@@ -977,7 +977,7 @@ namespace PrivacyProtector {
 
 		public void OpenFolder( Peru.Uri uri ) {
 			if(Peru.System.FolderExists( uri )) {
-				Process.Start( Peru.Pathes.UriToNativePath( uri ) );
+				Process.Start( new ProcessStartInfo( Peru.Pathes.UriToNativePath( uri ) ) { UseShellExecute = true } );
 			}
 		}
 
