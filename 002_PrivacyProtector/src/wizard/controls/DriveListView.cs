@@ -138,7 +138,7 @@ namespace PrivacyProtector.wizard.controls
                 string sValue = "";
                 string sUnit = "";
                 common.bytesToDisplayData(drive.Disc.CapacityBytes, ref sValue, ref sUnit);
-                sState = Utils.MediumTypeToString(drive.Disc.MediumType) + ", " + sValue + " " + sUnit;
+                sState = Utils.MediumTypeToString(drive.Disc.MediumType) + ", " + sValue + sUnit;
                 if (drive.Disc.IsEmpty)
                     sState += ", " + Lang._("PrivacyProtector.DriveListView.Empty", "empty");
             }

@@ -62,7 +62,7 @@ namespace PrivacyProtector.wizard.controls
                 string sText = Lang._("PrivacyProtector.UsbDriveListView.Drive", "%DRIVELETTER% %LABEL% - %FREE% free")
                     .Replace("%DRIVELETTER%", drive.DriveLetter)
                     .Replace("%LABEL%", drive.VolumeLabel)
-                    .Replace("%FREE%", sValue + " " + sUnit);
+                    .Replace("%FREE%", sValue + sUnit);
                 if (drive.State != UsbDriveItem.PasswordState.pw_NoPassword)
                     sText += " - " + Lang._("PrivacyProtector.UsbDriveListView.HasSecurityKey", "contains a security key");
 
