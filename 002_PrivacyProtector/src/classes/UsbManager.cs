@@ -101,12 +101,7 @@ namespace PrivacyProtector.classes
             aDrives.Remove(sDriveLetter);
             try
             {
-                DriveInfo drive = new DriveInfo(sDriveLetter);
-                if (drive.DriveType == DriveType.Removable && drive.IsReady)
-                {
-                    UsbDriveItem item = ReadDrive(drive);
-                    aDrives[item.DriveLetter] = item;
-                }
+                AddIfRemovable(new DriveInfo(sDriveLetter), aDrives);
             }
             catch (Exception e)
             {
@@ -130,12 +125,17 @@ namespace PrivacyProtector.classes
             m_Timer.Change(POLL_INTERVAL_MS, Timeout.Infinite);
         }
 
-        private UsbDriveItem ReadDrive(DriveInfo drive)
+        /// <summary>
+        /// Reads the drive into the list when it is a removable drive that is ready.
+        /// </summary>
+        private void AddIfRemovable(DriveInfo drive, SortedDictionary<string, UsbDriveItem> aDrives)
         {
+            if (drive.DriveType != DriveType.Removable || !drive.IsReady)
+                return;
             string sDriveLetter = drive.Name.TrimEnd('\\');
             UsbDriveItem.PasswordState state = GetPasswordPathFromDriveLetter(sDriveLetter).Length > 0
                 ? UsbDriveItem.PasswordState.pw_Password : UsbDriveItem.PasswordState.pw_NoPassword;
-            return new UsbDriveItem(sDriveLetter, drive.VolumeLabel, drive.AvailableFreeSpace, state);
+            aDrives[sDriveLetter] = new UsbDriveItem(sDriveLetter, drive.VolumeLabel, drive.AvailableFreeSpace, state);
         }
 
         private SortedDictionary<string, UsbDriveItem> ReadDrives()
@@ -146,11 +146,7 @@ namespace PrivacyProtector.classes
                 // A drive pulled out while it is read throws; it is left out until the next poll.
                 try
                 {
-                    if (drive.DriveType == DriveType.Removable && drive.IsReady)
-                    {
-                        UsbDriveItem item = ReadDrive(drive);
-                        aDrives[item.DriveLetter] = item;
-                    }
+                    AddIfRemovable(drive, aDrives);
                 }
                 catch (IOException)
                 {

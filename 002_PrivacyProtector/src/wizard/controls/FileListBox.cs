@@ -49,7 +49,7 @@ namespace PrivacyProtector.wizard.controls
                 string sValue = "";
                 string sUnit = "";
                 common.bytesToDisplayData(Size, ref sValue, ref sUnit);
-                return Name + "  (" + sValue + " " + sUnit + ")";
+                return Name + "  (" + sValue + sUnit + ")";
             }
         }
 
@@ -185,12 +185,7 @@ namespace PrivacyProtector.wizard.controls
 
         public int GetFirstUnselectedItemId()
         {
-            for (int i = 0; i < m_ListBox.Items.Count; i++)
-            {
-                if (!m_ListBox.SelectedItems.Contains(m_ListBox.Items[i]))
-                    return i;
-            }
-            return -1;
+            return FindUnselectedItem(0, 1);
         }
 
         /// <summary>
@@ -200,12 +195,16 @@ namespace PrivacyProtector.wizard.controls
         public int GetBestFitUnselectedItemId()
         {
             int nCurrent = Math.Max(GetActualItemIndex(), 0);
-            for (int i = nCurrent; i < m_ListBox.Items.Count; i++)
-            {
-                if (!m_ListBox.SelectedItems.Contains(m_ListBox.Items[i]))
-                    return i;
-            }
-            for (int i = nCurrent - 1; i >= 0; i--)
+            int nIndex = FindUnselectedItem(nCurrent, 1);
+            return nIndex >= 0 ? nIndex : FindUnselectedItem(nCurrent - 1, -1);
+        }
+
+        /// <summary>
+        /// The first unselected item from nStart on in the direction nStep; -1 when there is none.
+        /// </summary>
+        private int FindUnselectedItem(int nStart, int nStep)
+        {
+            for (int i = nStart; i >= 0 && i < m_ListBox.Items.Count; i += nStep)
             {
                 if (!m_ListBox.SelectedItems.Contains(m_ListBox.Items[i]))
                     return i;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 using Common.FilesystemTreeview;
 using Peru;
@@ -89,13 +88,7 @@ namespace PrivacyProtector.wizard.controls
         private void Tree_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // The clicked folder is the tree item that holds the element under the mouse.
-            DependencyObject element = e.OriginalSource as DependencyObject;
-            while (element is Visual && !(element is TreeViewItem))
-            {
-                element = VisualTreeHelper.GetParent(element);
-            }
-
-            TreeViewItem item = element as TreeViewItem;
+            TreeViewItem item = utils.FindAnchestor<TreeViewItem>(e.OriginalSource as DependencyObject);
             if (item != null && item.Tag is string)
                 m_Listener.onTreeViewItemClicked(new TreeViewItemEx(Pathes.NativePathToUri((string)item.Tag)));
         }
