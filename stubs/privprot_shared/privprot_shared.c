@@ -1,10 +1,14 @@
 /* Stands in for the product's native encryption engine (privprot_shared.dll), which the P/Invoke
    classes PPEncoderObject and PPDecoderObject call. It packs files under a base folder into one
-   encrypted archive and restores them. Built on Linux as privprot_shared.dll.so with libsodium.
+   encrypted archive and restores them. Built with gcc and libsodium as privprot_shared.dll.so on
+   Linux and as privprot_shared.dll on Windows (MinGW); built with -DPPROT_EXTRACTOR it is the
+   self-extractor program privprot_extractor.exe, which lies beside the library.
 
    Archive layout (integers little-endian):
-     "PPROTARC" | version 1 (1 byte) | flags (1 byte: 1 = compressed, 2 = self-extracting asked) |
-     salt (16) | secretstream header (24) | frames
+     "PPROTARC" | version 1 (1 byte) | flags (1 byte: 1 = compressed, 2 = self-extracting,
+     4 = key from a key file) | salt (16) | secretstream header (24) | frames
+   A self-extracting file is the extractor program, then the archive, then the archive's offset
+   in the file (u64).
    Each frame is a u32 length and one crypto_secretstream_xchacha20poly1305 message. The first
    message authenticates the 26 bytes from the magic to the salt as additional data. Messages:
      'H' u32 file count, u64 total bytes            first message
@@ -15,6 +19,7 @@
    new password given; -2 a source file cannot be read; -3 not an archive; -4 cannot write;
    -5 archive damaged or verify failed; -6 key file unreadable; -7 wrong password and no callback
    to ask; -8 bad arguments or call order; -9 out of memory. */
+#define _GNU_SOURCE                                         /* dladdr */
 #include <sodium.h>
 #include <errno.h>
 #include <stdint.h>
@@ -23,6 +28,12 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <unistd.h>
+#ifdef _WIN32
+#include <direct.h>
+#include <windows.h>
+#else
+#include <dlfcn.h>
+#endif
 
 #define VERSION 1
 #define CHUNK 65536
@@ -34,9 +45,11 @@
 #define KEYLEN crypto_secretstream_xchacha20poly1305_KEYBYTES
 #define ABYTES crypto_secretstream_xchacha20poly1305_ABYTES
 #define TAG_FINAL crypto_secretstream_xchacha20poly1305_TAG_FINAL
+#define EXTRACTOR_NAME "privprot_extractor.exe"
 typedef crypto_secretstream_xchacha20poly1305_state Stream;
 
 enum { ST_PROGRESS = 0, ST_BEGIN = 1, ST_END = 2, ST_TEXT = 3 };    /* managed Statustype values */
+enum { ASK_OVERWRITE = 0x23, ANSWER_CANCEL = 2, ANSWER_NO = 7 };    /* MFC MB_YESNOCANCEL | MB_ICONQUESTION, IDCANCEL, IDNO */
 
 typedef int (*ShowMessageCb)(int, const uint16_t *, const uint16_t *);
 typedef uint16_t *(*WrongPasswordCb)(int *, int *, const uint16_t *);
@@ -106,21 +119,60 @@ static uint16_t *to_utf16(const char *s)
     return r;
 }
 
-/* A Peru.Uri text ("file:///abs/path", not escaped) or a plain path, as a native path without a
-   trailing '/'. */
+#ifdef _WIN32
+/* Windows opens non-ASCII file names only through its UTF-16 calls: these take the UTF-8 paths
+   used everywhere here. stat names the struct with 64-bit sizes, and a stat() call then ends in
+   u_call. */
+static FILE *u_fopen(const char *path, const char *mode)
+{
+    uint16_t *p = to_utf16(path), *m = to_utf16(mode);
+    FILE *f = p && m ? _wfopen((LPCWSTR)p, (LPCWSTR)m) : NULL;
+    free(p);
+    free(m);
+    return f;
+}
+
+static int u_call(char op, const char *path, struct _stat64 *sb)
+{
+    uint16_t *p = to_utf16(path);
+    int r = !p ? -1 : op == 's' ? _wstat64((LPCWSTR)p, sb) : op == 'm' ? _wmkdir((LPCWSTR)p) : _wunlink((LPCWSTR)p);
+    free(p);
+    return r;
+}
+#define fopen u_fopen
+#define stat _stat64
+#define _stat64(path, sb) u_call('s', path, sb)
+#define fstat _fstat64
+#define mkdir(path, mode) u_call('m', path, NULL)
+#define unlink(path) u_call('u', path, NULL)
+#define chmod(path, mode) (void)0
+#endif
+
+/* The path in a file URI ("file:///abs/path", "file:///C:/path", not escaped) or a plain path. */
+static const char *uri_path(const char *s)
+{
+    if (!strncmp(s, "file://", 7)) s += 7;
+    return s[0] == '/' && s[1] && s[2] == ':' ? s + 1 : s;
+}
+
+/* A Peru.Uri text or a plain path, as a native path with '/' separators and without a trailing
+   '/'. */
 static char *local_path(const uint16_t *uri)
 {
     char *s = to_utf8(uri), *p;
     if (!s) return NULL;
-    if (!strncmp(s, "file://", 7)) memmove(s, s + 7, strlen(s + 7) + 1);
+    memmove(s, uri_path(s), strlen(uri_path(s)) + 1);
+#ifdef _WIN32
+    for (p = s; *p; p++) if (*p == '\\') *p = '/';
+#endif
     for (p = s + strlen(s); p > s + 1 && p[-1] == '/'; ) *--p = 0;
     return s;
 }
 
-/* Creates every folder above the last '/' of path. */
+/* Creates every folder above the last '/' of path, below its drive if it has one. */
 static int make_dirs(char *path)
 {
-    for (char *p = strchr(path + 1, '/'); p; p = strchr(p + 1, '/')) {
+    for (char *p = strchr(path + (path[1] == ':' ? 3 : 1), '/'); p; p = strchr(p + 1, '/')) {
         *p = 0;
         int r = mkdir(path, 0777);
         *p = '/';
@@ -203,7 +255,7 @@ static int derive_key(uint8_t *key, const uint8_t *salt, const char *password, i
     size_t n = strlen(password), got;
     if (type != 0) {
         crypto_generichash_state h;
-        FILE *f = fopen(strncmp(password, "file://", 7) ? password : password + 7, "rb");
+        FILE *f = fopen(uri_path(password), "rb");
         if (!f) return -6;
         crypto_generichash_init(&h, NULL, 0, sizeof hash);
         while ((got = fread(buf, 1, sizeof buf, f)) > 0) crypto_generichash_update(&h, buf, got);
@@ -244,12 +296,15 @@ static int open_msg(Stream *st, Buffers *b, size_t len, size_t *n, uint8_t *tag,
     return 0;
 }
 
-/* Opens an archive and reads its header and first frame. */
+/* Opens an archive, also one in a self-extracting file, and reads its header and first frame. */
 static int open_archive(const char *path, FILE **in, uint8_t *hdr, Buffers *b, size_t *len)
 {
+    uint64_t at = 0;
     int r;
     if (!(*in = fopen(path, "rb"))) return -2;
-    if (fread(hdr, 1, HDRLEN, *in) != HDRLEN || memcmp(hdr, "PPROTARC", 8) || hdr[8] != VERSION) r = -3;
+    if (fread(hdr, 1, 8, *in) == 8 && memcmp(hdr, "PPROTARC", 8) && !fseek(*in, -8, SEEK_END) && fread(hdr, 1, 8, *in) == 8)
+        at = get64(hdr);
+    if (fseek(*in, (long)at, SEEK_SET) || fread(hdr, 1, HDRLEN, *in) != HDRLEN || memcmp(hdr, "PPROTARC", 8) || hdr[8] != VERSION) r = -3;
     else r = read_frame(*in, b, len);
     if (r) { fclose(*in); *in = NULL; }
     return r;
@@ -268,15 +323,35 @@ static int start_pull(Stream *st, const uint8_t *hdr, const uint8_t *key, Buffer
     return 0;
 }
 
+/* Asks through the show-message callback whether an existing file is to be overwritten; returns
+   the button chosen. */
+static int ask_overwrite(PPObj *o, const char *path)
+{
+    char *s = malloc(strlen(path) + 64);
+    uint16_t *text = NULL, *caption = to_utf16("Privacy Protector");
+    int r;
+    if (s) {
+        sprintf(s, "The file \"%s\" already exists.\nDo you want to overwrite it?", path);
+        text = to_utf16(s);
+    }
+    r = o->cb.showMessage(ASK_OVERWRITE, text, caption);
+    free(s);
+    free(text);
+    free(caption);
+    return r;
+}
+
 /* Reads the messages after 'H' and restores each file under dest, or only checks them when dest
-   is NULL. Returns the number of files (at least 1) or an error. */
+   is NULL. An existing file is overwritten unless the show-message callback answers No (skip it)
+   or Cancel. Returns the number of files (at least 1) or an error. */
 static int extract(PPObj *o, FILE *in, Stream *st, Buffers *b, const char *dest, uint64_t nFiles, uint64_t total)
 {
     uint64_t done = 0, count = 0, size = 0, got = 0;
     size_t len, n;
     uint8_t tag;
-    int r;
+    int r, answer;
     char *path = NULL, *rel = (char *)b->msg + 9;
+    struct stat sb;
     FILE *out = NULL;
     for (;;) {
         if (cancelled(o)) { r = -1; break; }
@@ -293,7 +368,9 @@ static int extract(PPObj *o, FILE *in, Stream *st, Buffers *b, const char *dest,
             if (dest) {
                 if (!(path = malloc(strlen(dest) + n - 7))) { r = -9; break; }
                 sprintf(path, "%s/%s", dest, rel);
-                if (make_dirs(path) || !(out = fopen(path, "wb"))) { r = -4; break; }
+                answer = o->cb.showMessage && !stat(path, &sb) ? ask_overwrite(o, path) : 0;
+                if (answer == ANSWER_CANCEL) { r = -1; break; }
+                if (make_dirs(path) || (answer != ANSWER_NO && !(out = fopen(path, "wb")))) { r = -4; break; }
             }
         } else if (got < size && b->msg[0] == 'D' && n >= 6) {
             long k = b->msg[1] == 1 ? lz_unpack(b->msg + 6, n - 6, b->raw, CHUNK) : b->msg[1] == 0 ? (long)n - 6 : -1;
@@ -372,6 +449,43 @@ static int add_file(PPObj *o, FILE *out, Stream *st, Buffers *b, const char *fil
     }
     if (!size) status(o, ST_PROGRESS, 1.0, total ? (double)*done / total : 1.0, NULL);
     fclose(in);
+    return r;
+}
+
+/* The file of this library, or of the extractor program when built as that. */
+static char *module_file(void)
+{
+#ifdef _WIN32
+    uint16_t w[MAX_PATH];
+    HMODULE m;
+    return GetModuleHandleExW(GET_MODULE_HANDLE_EX_FLAG_FROM_ADDRESS | GET_MODULE_HANDLE_EX_FLAG_UNCHANGED_REFCOUNT,
+                              (LPCWSTR)(void *)module_file, &m) && GetModuleFileNameW(m, (LPWSTR)w, MAX_PATH) ? to_utf8(w) : NULL;
+#elif defined PPROT_EXTRACTOR
+    return strdup("/proc/self/exe");
+#else
+    Dl_info info;
+    return dladdr((void *)module_file, &info) ? strdup(info.dli_fname) : NULL;
+#endif
+}
+
+/* Copies the extractor program beside this library to out; its size goes to *size. */
+static int put_extractor(FILE *out, Buffers *b, uint64_t *size)
+{
+    char *path = module_file(), *p;
+    FILE *in;
+    size_t k;
+    int r = 0;
+    if (!path || !(p = realloc(path, strlen(path) + sizeof EXTRACTOR_NAME))) { free(path); return -9; }
+    for (path = p, p += strlen(p); p > path && p[-1] != '/' && p[-1] != '\\'; p--) ;
+    strcpy(p, EXTRACTOR_NAME);
+    if (!(in = fopen(path, "rb"))) r = -2;
+    while (!r && (k = fread(b->raw, 1, CHUNK, in)) > 0) {
+        r = fwrite(b->raw, 1, k, out) == k ? 0 : -4;
+        *size += k;
+    }
+    if (in && ferror(in)) r = -2;
+    if (in) fclose(in);
+    free(path);
     return r;
 }
 
@@ -470,7 +584,7 @@ int PPROT_EN_Encryption_StartTask(void *obj, const uint16_t *destination, int co
     o->base = NULL;
     clear_files(o);
     o->compress = compress;
-    o->selfExtract = selfExtract;                          /* no self-extractor here: same archive */
+    o->selfExtract = selfExtract;
     o->verify = verify;
     return (o->dest = local_path(destination)) ? 1 : -9;
 }
@@ -495,7 +609,7 @@ int PPROT_EN_Encryption_DoTask(void *obj)
 {
     PPObj *o = obj;
     uint8_t hdr[HDRLEN], key[KEYLEN];
-    uint64_t total = 0, done = 0;
+    uint64_t total = 0, done = 0, at = 0;
     struct stat sb;
     Stream st;
     FILE *out = NULL;
@@ -509,11 +623,12 @@ int PPROT_EN_Encryption_DoTask(void *obj)
     if (!(b = malloc(sizeof *b))) return -9;
     memcpy(hdr, "PPROTARC", 8);
     hdr[8] = VERSION;
-    hdr[9] = (o->compress ? 1 : 0) | (o->selfExtract ? 2 : 0);
+    hdr[9] = (o->compress ? 1 : 0) | (o->selfExtract ? 2 : 0) | (o->passwordType ? 4 : 0);
     randombytes_buf(hdr + SALT, crypto_pwhash_SALTBYTES);
     status(o, ST_BEGIN, 1, o->verify ? 2 : 1, NULL);       /* encrypting is 1/2 of the bar with verify */
     r = derive_key(key, hdr + SALT, o->password, o->passwordType);
     if (!r && !(out = fopen(o->dest, "wb"))) r = -4;
+    if (!r && o->selfExtract) r = put_extractor(out, b, &at);
     if (!r) {
         crypto_secretstream_xchacha20poly1305_init_push(&st, hdr + PLAINHDR, key);
         b->msg[0] = 'H';
@@ -527,7 +642,12 @@ int PPROT_EN_Encryption_DoTask(void *obj)
         b->msg[0] = 'Z';
         r = put_msg(out, &st, b, 1, NULL, 0, TAG_FINAL);
     }
+    if (!r && o->selfExtract) {                             /* the archive's offset ends the file */
+        put64(b->frame, at);
+        r = fwrite(b->frame, 1, 8, out) == 8 ? 0 : -4;
+    }
     if (out && fclose(out) && !r) r = -4;
+    if (!r && o->selfExtract) chmod(o->dest, 0755);
     status(o, ST_END, 0, 0, NULL);
     if (!r && o->verify) {
         status(o, ST_BEGIN, 1, 2, NULL);
@@ -573,3 +693,41 @@ int PPROT_DE_DoTask(void *obj, const uint16_t *source, const uint16_t *password,
     free(b);
     return r;
 }
+
+#ifdef PPROT_EXTRACTOR
+/* Shows prompt and reads one line from standard input into line; NULL at the end of input. */
+static char *ask(const char *prompt, char *line, int size)
+{
+    fputs(prompt, stdout);
+    fflush(stdout);
+    if (!fgets(line, size, stdin)) return NULL;
+    line[strcspn(line, "\r\n")] = 0;
+    return line;
+}
+
+/* The self-extractor: restores the archive appended to its own file with the password (or key
+   file) and into the folder given on standard input. */
+int main(void)
+{
+    char *self = module_file(), secret[MAXPATHLEN], dest[MAXPATHLEN];
+    uint8_t hdr[HDRLEN];
+    Buffers *b = malloc(sizeof *b);
+    void *o = create();
+    FILE *in;
+    size_t len;
+    int r, key;
+#ifdef _WIN32
+    SetConsoleCP(CP_UTF8);                                  /* typed text arrives as UTF-8 */
+    SetConsoleOutputCP(CP_UTF8);
+#endif
+    if (!self || !b || !o || open_archive(self, &in, hdr, b, &len)) { puts("No archive found in this program."); return 1; }
+    fclose(in);
+    key = hdr[9] & 4;
+    if (!ask(key ? "Key file: " : "Password: ", secret, sizeof secret) || !ask("Destination folder: ", dest, sizeof dest)) return 1;
+    r = PPROT_DE_DoTask(o, to_utf16(self), to_utf16(secret), key ? 1 : 0, to_utf16(dest));
+    if (r > 0) printf("%d file(s) restored.\n", r);
+    else if (r == -7) puts("Wrong password or key file.");
+    else printf("Restoring failed (error %d).\n", r);
+    return r > 0 ? 0 : 1;
+}
+#endif

@@ -40,7 +40,8 @@ namespace PrivacyProtector.Tests
         public List<string> aEvents = new List<string>();
         public byte[] aBytesBeforeDelete; // what the file held when its delete was reported
 
-        public int showMessage(int nButtonType, string sText1, string sText2) { return 0; }
+        public int nMessageAnswer;
+        public int showMessage(int nButtonType, string sText1, string sText2) { aEvents.Add("message " + nButtonType + " " + sText1); return nMessageAnswer; }
         public int handleStatusProgressMessage(Statustype nType, double fValue1, double fValue2, string sText) { return 0; }
         public bool getCancel() { return bCancel; }
         public void HandleDelayFileToReboot(string sFileUri) { aEvents.Add("reboot " + sFileUri); }
@@ -247,6 +248,70 @@ namespace PrivacyProtector.Tests
                 Environment.SetEnvironmentVariable("TMPDIR", sTmp);
                 Environment.SetEnvironmentVariable("HOME", sHome);
             }
+        }
+    }
+
+    public class EngineTests : IDisposable
+    {
+        private readonly string m_sDir = Directory.CreateTempSubdirectory("engine").FullName;
+        private readonly Handler m_Handler = new Handler();
+
+        public void Dispose() { Directory.Delete(m_sDir, true); }
+
+        private string At(string sRelative) { return Path.Combine(m_sDir, sRelative); }
+
+        private Uri Encrypt(bool bSelfExtract)
+        {
+            var data = new PrivacyProtector.wizard.classes.EncryptionData(PrivacyProtector.classes.Globals.REG_ENCRYPT_BASEKEY);
+            data.InitDefaultValues();
+            Jobs.Collect(data, Jobs.MakeFile(At("src/a.txt"), "first"), Jobs.MakeFile(At("src/sub/ü.txt"), "second"));
+            data.BaseUri = new Uri(At("src"));
+            data.DestinationFolderUri = new Uri(m_sDir);
+            data.AutoInitDefaultName();
+            data.MakeSelfExtract = bSelfExtract;
+            data.AutocorrectFileName(data.MakeSelfExtract, false);
+            data.PasswordType = PassType.ptString;
+            data.PasswordString = "pass word";
+            Assert.Equal(2, Jobs.Encrypt(data, m_Handler));
+            return data.DestinationUri;
+        }
+
+        [Fact]
+        public void AsksBeforeOverwritingAFile()
+        {
+            Uri archive = Encrypt(false), back = new Uri(At("back"));
+            Jobs.MakeFile(At("back/a.txt"), "old");
+            m_Handler.nMessageAnswer = 7; // No: the file is skipped
+            Assert.Equal(2, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
+            Assert.Equal("old", File.ReadAllText(At("back/a.txt")));
+            Assert.Equal("second", File.ReadAllText(At("back/sub/ü.txt")));
+            Assert.Single(m_Handler.aEvents, s => s.StartsWith("message 35 The file \"") && s.EndsWith("a.txt\" already exists.\nDo you want to overwrite it?"));
+
+            m_Handler.nMessageAnswer = 6; // Yes
+            Assert.Equal(2, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
+            Assert.Equal("first", File.ReadAllText(At("back/a.txt")));
+            Assert.Equal(3, m_Handler.aEvents.Count);
+
+            m_Handler.nMessageAnswer = 2; // Cancel
+            Assert.Equal(-1, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
+        }
+
+        [Fact]
+        public void MakesASelfExtractingFileThatRestoresWithItsPassword()
+        {
+            Uri program = Encrypt(true);
+            Assert.EndsWith(".exe", program.LocalPath);
+            var start = new System.Diagnostics.ProcessStartInfo(program.LocalPath) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                process.StandardInput.Write("pass word\n" + At("back") + "\n");
+                process.StandardInput.Close();
+                Assert.Contains("2 file(s) restored.", process.StandardOutput.ReadToEnd());
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+            Assert.Equal("first", File.ReadAllText(At("back/a.txt")));
+            Assert.Equal("second", File.ReadAllText(At("back/sub/ü.txt")));
         }
     }
 }
