@@ -981,7 +981,10 @@ namespace PrivacyProtector {
 			}
 		}
 
+		// F1, the only shortcut: the help of the shown wizard page as its Help button gives it, else the general help.
 		private void ShortCutsExecuted( object sender, ExecutedRoutedEventArgs e ) {
+			NavigationControl navigation = toolWindowParent.Child is Common.Wizard.DefaultWizard shownWizard ? shownWizard.NavigationControl as NavigationControl : null;
+			ShowHelp( navigation != null ? navigation.HelpTopicPrefix + navigation.HelpTopic : "" );
 		}
 
 		private void LogoImageTopLeft_MouseLeftButtonUp( object sender, MouseButtonEventArgs e ) {

@@ -21,15 +21,26 @@ namespace PrivacyProtector.Tests
     {
         private static readonly ConcurrentDictionary<string, Assembly> s_aWpfTypes = new ConcurrentDictionary<string, Assembly>();
 
-        // The wizards' data classes keep System.Windows.Visibility fields and wizard.utils names
-        // System.Windows.DependencyObject, but WPF is not on this machine: those two are made here.
+        // WPF and Windows Forms are not on this machine. The classes beneath the views name some of
+        // their types: Visibility fields in the wizards' data, DependencyObject in wizard.utils, and
+        // on the workers' paths MainWindow (a Window and IComponentConnector with GridLength fields)
+        // and the message box enums. Those types are made here, empty, so that the classes load.
+        private static readonly Dictionary<string, string[]> s_aWpfTypeNames = new Dictionary<string, string[]>
+        {
+            { "WindowsBase", new[] { "class System.Windows.DependencyObject" } },
+            { "PresentationCore", new[] { "enum System.Windows.Visibility" } },
+            { "PresentationFramework", new[] { "class System.Windows.Window", "struct System.Windows.GridLength" } },
+            { "System.Windows.Forms", new[] { "enum System.Windows.Forms.MessageBoxButtons", "enum System.Windows.Forms.MessageBoxIcon", "enum System.Windows.Forms.DialogResult" } },
+            { "System.Xaml", new[] { "interface System.Windows.Markup.IComponentConnector" } },
+        };
+
         [ModuleInitializer]
         internal static void ProvideWpfTypes()
         {
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
             {
                 string sName = new AssemblyName(e.Name).Name;
-                return sName == "PresentationCore" || sName == "WindowsBase" ? s_aWpfTypes.GetOrAdd(sName, MakeWpfTypes) : null;
+                return s_aWpfTypeNames.ContainsKey(sName) ? s_aWpfTypes.GetOrAdd(sName, MakeWpfTypes) : null;
             };
         }
 
@@ -37,16 +48,25 @@ namespace PrivacyProtector.Tests
         {
             AssemblyBuilder assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName(sName), AssemblyBuilderAccess.Run);
             ModuleBuilder module = assembly.DefineDynamicModule(sName);
-            if (sName == "WindowsBase")
+            foreach (string[] aType in s_aWpfTypeNames[sName].Select(s => s.Split(' ')))
             {
-                module.DefineType("System.Windows.DependencyObject", TypeAttributes.Public).CreateType();
-                return assembly;
+                if (aType[0] == "enum")
+                {
+                    module.DefineEnum(aType[1], TypeAttributes.Public, typeof(int)).CreateType();
+                    continue;
+                }
+                if (aType[0] != "interface")
+                {
+                    module.DefineType(aType[1], TypeAttributes.Public, aType[0] == "struct" ? typeof(ValueType) : null).CreateType();
+                    continue;
+                }
+                // MainWindow implements the connector's two methods explicitly.
+                TypeBuilder connector = module.DefineType(aType[1], TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+                MethodAttributes abstractMethod = MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual | MethodAttributes.NewSlot | MethodAttributes.HideBySig;
+                connector.DefineMethod("Connect", abstractMethod, typeof(void), new[] { typeof(int), typeof(object) });
+                connector.DefineMethod("InitializeComponent", abstractMethod, typeof(void), Type.EmptyTypes);
+                connector.CreateType();
             }
-            EnumBuilder visibility = module.DefineEnum("System.Windows.Visibility", TypeAttributes.Public, typeof(int));
-            visibility.DefineLiteral("Visible", 0);
-            visibility.DefineLiteral("Hidden", 1);
-            visibility.DefineLiteral("Collapsed", 2);
-            visibility.CreateType();
             return assembly;
         }
 
@@ -259,6 +279,32 @@ namespace PrivacyProtector.Tests
             // A new key replaces the old one, which is then needed and gone.
             Assert.Equal(1, PPApp.Instance.TryCreatePasswordFile(key));
             Assert.Equal(-1, Jobs.Decrypt(data.DestinationUri, new Uri(At("back2")), sKeyPath, PassType.ptDrive, m_Handler));
+        }
+
+        [Fact]
+        public void KeepsTheOriginalsWhenTheEncryptionFails()
+        {
+            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
+            data.InitDefaultValues();
+            Uri original = Jobs.MakeFile(At("src/keep.txt"), "keep");
+            Jobs.Collect(data, original);
+            data.BaseUri = new Uri(At("src"));
+            data.DestinationFolderUri = new Uri(At("no such folder"));
+            data.AutoInitDefaultName();
+            data.PasswordString = "pass word";
+            data.DeleteOriginalFiles = true;
+
+            EncryptingBackgroundWorker worker = new EncryptingBackgroundWorker(data, false);
+            System.ComponentModel.RunWorkerCompletedEventArgs completed = null;
+            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
+            {
+                worker.RunWorkerCompleted += (s, e) => { completed = e; done.Set(); };
+                worker.RunWorkerAsync();
+                Assert.True(done.Wait(30000));
+            }
+            Assert.True(completed.Error == null, completed.Error?.ToString());
+            Assert.True(data.LastError < 0);
+            Assert.True(File.Exists(original.LocalPath));
         }
 
         [Fact]

@@ -118,14 +118,14 @@ namespace PrivacyProtector.Tests
         {
             Assert.True(PPAdminTools.DeleteFilesOnReboot(new List<Uri>()));
 
-            // The tool is looked up in the working directory.
+            // The tool is looked up beside the program, whatever the working directory.
             List<Uri> aFiles = new List<Uri> { new Uri(At("a <b> & c.txt")) };
             string sWorkingDirectory = Environment.CurrentDirectory;
+            string sTool = Path.Combine(AppContext.BaseDirectory, "ashadmintool.exe");
             Environment.CurrentDirectory = m_sDir;
             try
             {
                 Assert.False(PPAdminTools.DeleteFilesOnReboot(aFiles));
-                string sTool = At(".\\ashadmintool.exe");
                 File.WriteAllText(sTool, "#!/bin/sh\ncp \"$1\" list.xml\n");
                 if (!OperatingSystem.IsWindows())
                     File.SetUnixFileMode(sTool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
@@ -135,6 +135,7 @@ namespace PrivacyProtector.Tests
             finally
             {
                 Environment.CurrentDirectory = sWorkingDirectory;
+                File.Delete(sTool);
             }
         }
     }

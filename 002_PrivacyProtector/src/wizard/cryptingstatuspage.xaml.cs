@@ -233,6 +233,10 @@ namespace PrivacyProtector.wizard
                         CryptingBackgroundWorker_EndAction();
                         break;
                     case Statustype.st_ChangeActionText:
+                    case Statustype.st_InitializeEncoder:
+                    case Statustype.st_FinishedEncoder:
+                    case Statustype.st_StartMail:
+                    case Statustype.st_FinishedMail:
                     case Statustype.STATUS_ENDOFDIR:
                     case Statustype.STATUS_BEGINCRYPT:
                     case Statustype.STATUS_BEGINDECRYPT:

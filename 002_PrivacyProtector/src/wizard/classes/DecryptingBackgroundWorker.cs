@@ -112,7 +112,7 @@ namespace PrivacyProtector.wizard.classes
                 }
 
 
-                // Values 1, 1 show the progress as complete whatever the outcome.
+                // The status page shows the result text whatever the outcome.
                 handleStatusProgressMessage(PrivacyProtector.Interop.classes.Statustype.st_FinishedEncoder, 1, 1, sResult);
 
 

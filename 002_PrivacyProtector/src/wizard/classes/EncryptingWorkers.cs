@@ -118,8 +118,8 @@ namespace PrivacyProtector.wizard.classes
                     }
 
                     // In this worker IsAborted is reset at the start and is not set again during
-                    // the encoder loop.
-                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.DeleteOriginalFiles)
+                    // the encoder loop. Originals go only after a successful encryption.
+                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.LastError > 0 && m_Encryptiondata.DeleteOriginalFiles)
                     {
                         log.Info("EncryptAndMailWorker deleting original files");
                         bool bWipeOut = m_Encryptiondata.WipeFilesChecked;
@@ -332,9 +332,10 @@ namespace PrivacyProtector.wizard.classes
                         // the archive contains.
                         MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
-                    // Originals are removed only if the run was not aborted, the user asked for
-                    // deletion, and the caller did not suppress deletion with bDontDeleteAnyFiles.
-                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.DeleteOriginalFiles && !m_dontDeleteAnyFiles) // delete originals
+                    // Originals are removed only if the run was not aborted, the encryption succeeded,
+                    // the user asked for deletion, and the caller did not suppress deletion with
+                    // bDontDeleteAnyFiles.
+                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.LastError > 0 && m_Encryptiondata.DeleteOriginalFiles && !m_dontDeleteAnyFiles) // delete originals
                     {
                         bool bWipeOut = m_Encryptiondata.WipeFilesChecked;
                         bool bDelayToReboot = m_Encryptiondata.RebootChecked;

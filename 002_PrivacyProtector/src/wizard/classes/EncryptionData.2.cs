@@ -57,6 +57,8 @@ namespace PrivacyProtector.wizard.classes
         public override void InitDefaultValues()
         {
             base.InitDefaultValues();
+            // "Securely delete original files": the workers delete the originals with wipe.
+            WipeFilesChecked = true;
 
             m_bIsPasswordVisible = false;
 

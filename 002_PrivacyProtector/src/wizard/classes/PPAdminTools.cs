@@ -16,8 +16,8 @@ namespace PrivacyProtector.wizard.classes
     {
         /// <summary>
         /// An empty list succeeds without starting the tool. Otherwise the paths are written to an
-        /// XML file in a temporary location and passed to the admin tool, which is looked up
-        /// relative to the working directory.
+        /// XML file in a temporary location and passed to the admin tool beside the program, which
+        /// is started through the shell so that it can ask for administrator rights.
         /// </summary>
         public static bool DeleteFilesOnReboot(List<Peru.Uri> aFiles)
         {
@@ -69,7 +69,8 @@ namespace PrivacyProtector.wizard.classes
 
             Process process = new Process();
 
-            process.StartInfo.FileName = ".\\ashadmintool.exe";
+            process.StartInfo.FileName = Path.Combine(AppContext.BaseDirectory, "ashadmintool.exe");
+            process.StartInfo.UseShellExecute = true;
             process.StartInfo.Arguments = "\"" + fileName + "\"";
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Minimized;
