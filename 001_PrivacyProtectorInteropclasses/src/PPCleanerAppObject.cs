@@ -77,9 +77,9 @@ namespace PrivacyProtector.Interop.classes
         }
 
         /// <summary>
-        /// Reports begin, the group, then per object its start (with its PrivacyLevel), trace count
-        /// and end (with the count), then the group's end and the end (with the total). Returns the
-        /// number of traces found.
+        /// Reports begin, the group, then per object its start (with its PrivacyLevel), the folder
+        /// it searches as action text, trace count and end (with the count), then the group's end
+        /// and the end (with the total). Returns the number of traces found.
         /// </summary>
         public int DoScan(IUpdateStateMessageHandler pUpdateStateHandler)
         {
@@ -93,7 +93,8 @@ namespace PrivacyProtector.Interop.classes
             {
                 TraceObject obj = aObjects[i];
                 double fProgress = (double)(i + 1) / aObjects.Length;
-                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectScan, obj.nUniqueId, obj.sText, (double)i / aObjects.Length, (int)obj.level))
+                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectScan, obj.nUniqueId, obj.sText, (double)i / aObjects.Length, (int)obj.level)
+                    || Stopped(pUpdateStateHandler, CleanerState.CleanerStateUpdateActionText, obj.nUniqueId, "Scanning: " + obj.sFolder, (double)i / aObjects.Length, 0))
                     return -1;
                 List<FileSystemInfo> aTraces = FindTraces(obj.sFolder);
                 m_aFoundTraces[obj.nUniqueId] = aTraces;
@@ -112,8 +113,10 @@ namespace PrivacyProtector.Interop.classes
         /// <summary>
         /// Cleans the objects the clean handler enables: deletes the traces the last scan found
         /// (found now if none ran), contents before their folders. An entry that cannot be deleted
-        /// goes to the reboot handler, which makes the object's result cr_DelayToReboot. The object
-        /// and group ends carry the CleanerResult; nTotalFoundCount gets the number of traces met.
+        /// goes to the reboot handler, which makes the object's result cr_DelayToReboot; an object
+        /// with no trace left ends as cr_notNecassary. The folder being cleaned goes out as action
+        /// text. The object and group ends carry the CleanerResult; nTotalFoundCount gets the number
+        /// of traces met.
         /// Returns the number of traces that could be neither deleted nor delayed.
         /// </summary>
         public int DoClean(ICleanCallbackMessageHandler pCleanHandler, IUpdateStateMessageHandler pUpdateStateHandler, IDeleteFileOnRebootCallbackMessageHandler pRebootHandler, ref int nTotalFoundCount)
@@ -131,7 +134,8 @@ namespace PrivacyProtector.Interop.classes
                 double fProgress = (double)(i + 1) / aObjects.Length;
                 if (!pCleanHandler.IsObjectCleanEnabled(obj.nUniqueId))
                     continue;
-                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectClean, obj.nUniqueId, obj.sText, (double)i / aObjects.Length, (int)obj.level))
+                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectClean, obj.nUniqueId, obj.sText, (double)i / aObjects.Length, (int)obj.level)
+                    || Stopped(pUpdateStateHandler, CleanerState.CleanerStateCleanUpdateActionText, obj.nUniqueId, "Cleaning: " + obj.sFolder, (double)i / aObjects.Length, 0))
                     return -1;
                 List<FileSystemInfo> aTraces;
                 if (!m_aFoundTraces.TryGetValue(obj.nUniqueId, out aTraces))
@@ -152,7 +156,10 @@ namespace PrivacyProtector.Interop.classes
                     }
                 }
                 nTotalFoundCount += nFound;
-                groupResult = groupResult == CleanerResult.cr_notNecassary ? result : (CleanerResult)Math.Min((int)groupResult, (int)result);
+                if (nFound == 0)
+                    result = CleanerResult.cr_notNecassary;
+                else
+                    groupResult = groupResult == CleanerResult.cr_notNecassary ? result : (CleanerResult)Math.Min((int)groupResult, (int)result);
                 if (Stopped(pUpdateStateHandler, CleanerState.cs_ObjectUpdateClean, obj.nUniqueId, obj.sText, fProgress, nFound)
                     || pCleanHandler.UpdateObjectCleanState(obj.nUniqueId, result) == -1
                     || Stopped(pUpdateStateHandler, CleanerState.cs_ObjectEndClean, obj.nUniqueId, obj.sText, fProgress, (int)result))

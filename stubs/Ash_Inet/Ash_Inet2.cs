@@ -68,7 +68,7 @@ namespace Ash_Inet
 
         /// <summary>
         /// 30 on the first day it is asked, counting down to 0. A start day that cannot be read or
-        /// recorded counts as an ended trial.
+        /// recorded, or that lies after today, counts as an ended trial.
         /// </summary>
         public static int ainet_RegistrationManagerGetTrialDaysLeft()
         {
@@ -89,7 +89,7 @@ namespace Ash_Inet
                         Directory.CreateDirectory(Path.GetDirectoryName(file));
                         File.WriteAllText(file, start.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                     }
-                    return Math.Clamp(TrialDays - (DateTime.Today - start).Days, 0, TrialDays);
+                    return start > DateTime.Today ? 0 : Math.Max(TrialDays - (DateTime.Today - start).Days, 0);
                 }
                 catch (IOException)
                 {

@@ -17,7 +17,7 @@ namespace Ash_Lang2.Interop
         /// <summary>Sets the text on the target's property and returns it as a TranslationObject.</summary>
         public static TranslationObject _to(string key, string defaultText, DependencyObject target, DependencyProperty property)
         {
-            var translation = new TranslationObject(key, _(key, defaultText));
+            var translation = new TranslationObject(_(key, defaultText));
             target.SetValue(property, translation.Text);
             return translation;
         }
@@ -26,13 +26,11 @@ namespace Ash_Lang2.Interop
     /// <summary>A translated text; ToString gives the text, so it can stand as a control's Content.</summary>
     public class TranslationObject
     {
-        public TranslationObject(string key, string text)
+        public TranslationObject(string text)
         {
-            Key = key;
             Text = text;
         }
 
-        public string Key { get; private set; }
         public string Text { get; private set; }
 
         public override string ToString()

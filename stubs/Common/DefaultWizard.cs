@@ -23,6 +23,7 @@ namespace Common.Wizard
         private IWizardPage m_currentPage;
         private bool m_bStarted;
         private bool m_bMoving;
+        private bool m_bNextPending;
 
         public event HelpClickHandler HelpClick;
         public event AbortClickHandler AbortClick;
@@ -88,9 +89,13 @@ namespace Common.Wizard
             }
         }
 
+        /// <summary>Called while a page slides in, it moves on when the slide ends.</summary>
         public void NextPage()
         {
-            move(true);
+            if (m_bMoving)
+                m_bNextPending = true;
+            else
+                move(true);
         }
 
         private void move(bool bNext)
@@ -112,6 +117,11 @@ namespace Common.Wizard
                 {
                     m_bMoving = false;
                     target.OnEntered(bNext);
+                    if (m_bNextPending)
+                    {
+                        m_bNextPending = false;
+                        move(true);
+                    }
                 });
             });
         }
@@ -144,6 +154,8 @@ namespace Common.Wizard
             m_navigationControl.NextButtonText = m_currentPage.Next != null ? "Next" : "Finish";
             m_navigationControl.NextButtonEnabled = true;
             m_navigationControl.HelpTopic = m_currentPage.HelpTopic;
+            // Shown by the program only while a page's work runs.
+            m_navigationControl.AbortButtonVisible = false;
         }
 
         private void navigation_NextClick(object sender, RoutedEventArgs e)

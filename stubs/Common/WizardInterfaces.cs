@@ -25,16 +25,11 @@ namespace Common
         event RoutedEventHandler NextClick;
         event RoutedEventHandler PrevClick;
         event Wizard.Delegates.HelpClickHandler HelpClick;
-        string NextButtonText { get; set; }
-        string PreviousButtonText { get; set; }
-        bool PreviousButtonVisible { set; }
+        string NextButtonText { set; }
         bool AbortButtonVisible { set; }
-        bool PreviousButtonEnabled { get; set; }
-        bool NextButtonEnabled { get; set; }
-        bool HelpButtonEnabled { get; set; }
-        bool AbortButtonEnabled { get; set; }
-        string HelpTopic { get; set; }
-        string HelpTopicPrefix { get; set; }
+        bool PreviousButtonEnabled { set; }
+        bool NextButtonEnabled { set; }
+        string HelpTopic { set; }
         Visibility Visibility { get; set; }
     }
 }

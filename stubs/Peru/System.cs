@@ -7,9 +7,7 @@ namespace Peru
     {
         public enum UserFilesFolderTypes
         {
-            ufft_Documents,
-            ufft_Downloads,
-            ufft_Desktop
+            ufft_Downloads
         }
 
         public static bool FileExists(Uri uri)
@@ -35,23 +33,11 @@ namespace Peru
             }
         }
 
+        /// <summary>The user's downloads folder, the only one asked for.</summary>
         public static Uri GetUserFilesFolder(UserFilesFolderTypes type)
         {
             string home = global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.UserProfile);
-            string path;
-            switch (type)
-            {
-                case UserFilesFolderTypes.ufft_Downloads:
-                    path = Path.Combine(home, "Downloads");
-                    break;
-                case UserFilesFolderTypes.ufft_Desktop:
-                    path = global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.DesktopDirectory);
-                    break;
-                default:
-                    path = global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.MyDocuments);
-                    break;
-            }
-            return new Uri(string.IsNullOrEmpty(path) ? home : path);
+            return new Uri(Path.Combine(home, "Downloads"));
         }
 
         /// <summary>The operating system's folder: the Windows folder, or /usr elsewhere.</summary>

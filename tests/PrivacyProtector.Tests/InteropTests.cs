@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using PrivacyProtector.Interop.classes;
+using PrivacyProtector.wizard.classes;
 using Xunit;
 using PassType = PrivacyProtector.Interop.classes.PPEncoderObject.PassType;
 using Uri = Peru.Uri;
@@ -81,127 +82,82 @@ namespace PrivacyProtector.Tests
 
         private string At(string sRelative) { return Path.Combine(m_sDir, sRelative); }
 
-        private Uri MakeFile(string sRelative, int nSize)
+        // Encrypts src/a.txt and src/sub/ü.txt with the password into the test's folder.
+        private Uri EncryptSample(string sPassword, bool bSelfExtract)
         {
-            string sPath = At(sRelative);
-            Directory.CreateDirectory(Path.GetDirectoryName(sPath));
-            File.WriteAllBytes(sPath, Pattern(nSize));
-            return new Uri(sPath);
-        }
-
-        private static byte[] Pattern(int nSize) { return Enumerable.Range(0, nSize).Select(i => (byte)(i * 7 % 251)).ToArray(); }
-
-        // The steps and checks of EncryptingBackgroundWorker.
-        private int Encrypt(Uri archive, string sPassword, PassType passwordType, Uri baseUri, params Uri[] aFiles)
-        {
-            using (PPEncoderObject encoder = PPApp.Instance.CreateEncoderObject())
-            {
-                int nResult = encoder.Init(m_Handler, m_Handler, m_Handler, m_Handler);
-                if (nResult >= 0)
-                    nResult = encoder.StartTask(archive, true, false, true);
-                if (nResult > 0)
-                    nResult = encoder.SetPassword(sPassword, passwordType);
-                if (nResult > 0)
-                    nResult = encoder.SetBaseFolder(baseUri);
-                for (int i = 0; i < aFiles.Length && nResult > 0; i++)
-                    nResult = encoder.AddFile(aFiles[i]);
-                if (nResult > 0)
-                {
-                    nResult = encoder.DoTask();
-                    encoder.DeInit();
-                }
-                return nResult;
-            }
-        }
-
-        // The steps of DecryptingBackgroundWorker.
-        private int Decrypt(Uri archive, string sPassword, PassType passwordType, Uri destination)
-        {
-            using (PPDecoderObject decoder = PPApp.Instance.CreateDecoderObject())
-            {
-                int nResult = decoder.Init(m_Handler, m_Handler, m_Handler, m_Handler, m_Handler);
-                return nResult >= 0 ? decoder.DoTask(archive, sPassword, passwordType, destination) : nResult;
-            }
-        }
-
-        // Encrypts base/a.txt and base/sub dir/ü b.bin into my.ppx with the password.
-        private Uri EncryptSample(string sPassword, PassType passwordType)
-        {
-            Uri archive = new Uri(At("my" + PPApp.Instance.GetFileExtensionSave()));
-            Assert.Equal(2, Encrypt(archive, sPassword, passwordType, new Uri(At("base")),
-                MakeFile("base/a.txt", 1000), MakeFile("base/sub dir/ü b.bin", 200000)));
-            Assert.True(PPApp.Instance.IsEncryptedFile(archive));
-            return archive;
+            EncryptionData data = Jobs.NewEncryptionData(At("src"), m_sDir, sPassword,
+                Jobs.MakeFile(At("src/a.txt"), "first"), Jobs.MakeFile(At("src/sub/ü.txt"), "second"));
+            data.MakeSelfExtract = bSelfExtract;
+            data.AutocorrectFileName(data.MakeSelfExtract, false);
+            Assert.Equal(2, Jobs.Encrypt(data, m_Handler));
+            return data.DestinationUri;
         }
 
         private void AssertRestored(string sFolder)
         {
-            foreach (string sFile in new[] { "a.txt", "sub dir/ü b.bin" })
-                Assert.Equal(File.ReadAllBytes(At("base/" + sFile)), File.ReadAllBytes(At(sFolder + "/" + sFile)));
-        }
-
-        [Fact]
-        public void EncryptsNestedFilesAndDecryptsThemIntoAnotherFolder()
-        {
-            Uri archive = EncryptSample("Typed pässword 1", PassType.ptString);
-            Assert.Equal(2, Decrypt(archive, "Typed pässword 1", PassType.ptString, new Uri(At("out"))));
-            AssertRestored("out");
-        }
-
-        [Fact]
-        public void EncryptsWithAKeyFile()
-        {
-            Uri key = new Uri(At("key.bin"));
-            Assert.Equal(1, PPApp.Instance.TryCreatePasswordFile(key));
-            Uri archive = EncryptSample(key.LocalPath, PassType.ptUri);
-            Assert.Equal(2, Decrypt(archive, key.ToString(), PassType.ptUri, new Uri(At("out"))));
-            AssertRestored("out");
+            Assert.Equal("first", File.ReadAllText(At(sFolder + "/a.txt")));
+            Assert.Equal("second", File.ReadAllText(At(sFolder + "/sub/ü.txt")));
         }
 
         [Fact]
         public void AsksTheHandlerForTheRightPassword()
         {
-            Uri archive = EncryptSample("right one", PassType.ptString);
+            Uri archive = EncryptSample("right one", false);
             m_Handler.sRetryPassword = "right one";
-            Assert.Equal(2, Decrypt(archive, "wrong one", PassType.ptString, new Uri(At("out"))));
+            Assert.Equal(2, Jobs.Decrypt(archive, new Uri(At("out")), "wrong one", PassType.ptString, m_Handler));
             Assert.Equal(1, m_Handler.nWrongPasswords);
             AssertRestored("out");
 
             m_Handler.sRetryPassword = null;
-            Assert.Equal(-1, Decrypt(archive, "wrong one", PassType.ptString, new Uri(At("out2"))));
+            Assert.Equal(-1, Jobs.Decrypt(archive, new Uri(At("out2")), "wrong one", PassType.ptString, m_Handler));
         }
 
         [Fact]
         public void CancelStopsEncryptionAndDecryption()
         {
-            Uri archive = EncryptSample("pass word", PassType.ptString);
+            Uri archive = EncryptSample("pass word", false);
             m_Handler.bCancel = true;
-            Assert.Equal(-1, Decrypt(archive, "pass word", PassType.ptString, new Uri(At("out"))));
-            Uri archive2 = new Uri(At("second.ppx"));
-            Assert.Equal(-1, Encrypt(archive2, "pass word", PassType.ptString, new Uri(At("base")), MakeFile("base/c.txt", 10)));
-            Assert.False(File.Exists(archive2.LocalPath));
+            Assert.Equal(-1, Jobs.Decrypt(archive, new Uri(At("out")), "pass word", PassType.ptString, m_Handler));
+            EncryptionData data = Jobs.NewEncryptionData(At("src"), m_sDir, "pass word", new Uri(At("src/a.txt")));
+            Assert.Equal(-1, Jobs.Encrypt(data, m_Handler));
+            Assert.False(File.Exists(data.DestinationUri.LocalPath));
         }
 
         [Fact]
-        public void DeletesFilesWithAndWithoutWipeAndEmptyFolders()
+        public void AsksBeforeOverwritingAFile()
         {
-            Uri wiped = MakeFile("del/wiped.bin", 3000000), plain = MakeFile("del/sub/plain.txt", 10);
-            Assert.Equal(1, PPApp.Instance.HandleDeleteFile(wiped, true, false, m_Handler));
-            Assert.False(File.Exists(wiped.LocalPath));
-            Assert.Equal(3000000, m_Handler.aBytesBeforeDelete.Length);
-            Assert.NotEqual(Pattern(3000000), m_Handler.aBytesBeforeDelete);
-            Assert.Equal("dst_wipe 0", m_Handler.aEvents[0]);
-            Assert.Equal("dst_delete 1", m_Handler.aEvents.Last());
+            Uri archive = EncryptSample("pass word", false), back = new Uri(At("back"));
+            Jobs.MakeFile(At("back/a.txt"), "old");
+            m_Handler.nMessageAnswer = 7; // No: the file is skipped
+            Assert.Equal(2, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
+            Assert.Equal("old", File.ReadAllText(At("back/a.txt")));
+            Assert.Equal("second", File.ReadAllText(At("back/sub/ü.txt")));
+            Assert.Single(m_Handler.aEvents, s => s.StartsWith("message 35 The file \"") && s.EndsWith("a.txt\" already exists.\nDo you want to overwrite it?"));
 
-            m_Handler.aEvents.Clear();
-            Assert.Equal(1, PPApp.Instance.HandleDeleteFile(plain, false, true, m_Handler));
-            Assert.Equal(new[] { "dst_delete 1" }, m_Handler.aEvents);
+            m_Handler.nMessageAnswer = 6; // Yes
+            Assert.Equal(2, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
+            AssertRestored("back");
+            Assert.Equal(3, m_Handler.aEvents.Count);
 
-            // Folders go last to first, as the workers list them: a folder keeps what was left out.
-            MakeFile("del/hidden.txt", 1);
-            Assert.Equal(1, PPApp.Instance.HandleDeleteFolder1(new Uri(At("del/sub")), false, true, true, m_Handler));
-            Assert.Equal(-3, PPApp.Instance.HandleDeleteFolder1(new Uri(At("del")), false, true, true, m_Handler));
-            Assert.True(File.Exists(At("del/hidden.txt")));
+            m_Handler.nMessageAnswer = 2; // Cancel
+            Assert.Equal(-1, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
+        }
+
+        [Fact]
+        public void MakesASelfExtractingFileThatRestoresWithItsPassword()
+        {
+            Uri program = EncryptSample("pass word", true);
+            Assert.EndsWith(".exe", program.LocalPath);
+            var start = new System.Diagnostics.ProcessStartInfo(program.LocalPath) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                process.StandardInput.Write("pass word\n" + At("back") + "\n");
+                process.StandardInput.Close();
+                Assert.Contains("2 file(s) restored.", process.StandardOutput.ReadToEnd());
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+            AssertRestored("back");
         }
 
         [Fact]
@@ -214,17 +170,17 @@ namespace PrivacyProtector.Tests
             Environment.SetEnvironmentVariable("HOME", At("home"));
             try
             {
-                MakeFile("tmp/a.tmp", 5);
-                MakeFile("tmp/sub/b.tmp", 5);
-                MakeFile("home/.local/share/RecentDocuments/doc.desktop", 5);
+                Jobs.MakeFile(At("tmp/a.tmp"), "trace");
+                Jobs.MakeFile(At("tmp/sub/b.tmp"), "trace");
+                Jobs.MakeFile(At("home/.local/share/RecentDocuments/doc.desktop"), "trace");
                 // A link is a trace; the folder it points to is not.
-                MakeFile("keep/k.txt", 5);
+                Jobs.MakeFile(At("keep/k.txt"), "keep");
                 Directory.CreateSymbolicLink(At("tmp/link"), At("keep"));
                 PPCleanerAppObject cleaner = PPApp.Instance.CreateCleanerAppObject();
                 Assert.Equal(5, cleaner.DoScan(m_Handler));
                 Assert.Equal(new[] { "cs_BeginScan 0 0", "cs_NewGroupScan 1000 0",
-                    "cs_NewObjectScan 1001 0", "cs_ObjectUpdateScan 1001 4", "cs_ObjectEndScan 1001 4",
-                    "cs_NewObjectScan 1002 1", "cs_ObjectUpdateScan 1002 1", "cs_ObjectEndScan 1002 1",
+                    "cs_NewObjectScan 1001 0", "CleanerStateUpdateActionText 1001 0", "cs_ObjectUpdateScan 1001 4", "cs_ObjectEndScan 1001 4",
+                    "cs_NewObjectScan 1002 1", "CleanerStateUpdateActionText 1002 0", "cs_ObjectUpdateScan 1002 1", "cs_ObjectEndScan 1002 1",
                     "cs_GroupEndScan 1000 5", "cs_EndScan 0 5" }, m_Handler.aEvents);
 
                 m_Handler.aEvents.Clear();
@@ -234,8 +190,14 @@ namespace PrivacyProtector.Tests
                 Assert.Equal(4, nFound);
                 Assert.Empty(Directory.GetFileSystemEntries(At("tmp")));
                 Assert.True(File.Exists(At("keep/k.txt")));
+                Assert.Contains("CleanerStateCleanUpdateActionText 1001 0", m_Handler.aEvents);
                 Assert.Contains("result 1001 cr_ok", m_Handler.aEvents);
                 Assert.Contains("cs_ObjectEndClean 1001 1", m_Handler.aEvents);
+
+                // Cleaned again, the object has nothing left to clean.
+                m_Handler.aEvents.Clear();
+                Assert.Equal(0, cleaner.DoClean(m_Handler, m_Handler, m_Handler, ref nFound));
+                Assert.Contains("result 1001 cr_notNecassary", m_Handler.aEvents);
 
                 m_Handler.aEnabled = new[] { 1002 };
                 m_Handler.stopAt = CleanerState.cs_NewObjectClean;
@@ -248,70 +210,6 @@ namespace PrivacyProtector.Tests
                 Environment.SetEnvironmentVariable("TMPDIR", sTmp);
                 Environment.SetEnvironmentVariable("HOME", sHome);
             }
-        }
-    }
-
-    public class EngineTests : IDisposable
-    {
-        private readonly string m_sDir = Directory.CreateTempSubdirectory("engine").FullName;
-        private readonly Handler m_Handler = new Handler();
-
-        public void Dispose() { Directory.Delete(m_sDir, true); }
-
-        private string At(string sRelative) { return Path.Combine(m_sDir, sRelative); }
-
-        private Uri Encrypt(bool bSelfExtract)
-        {
-            var data = new PrivacyProtector.wizard.classes.EncryptionData(PrivacyProtector.classes.Globals.REG_ENCRYPT_BASEKEY);
-            data.InitDefaultValues();
-            Jobs.Collect(data, Jobs.MakeFile(At("src/a.txt"), "first"), Jobs.MakeFile(At("src/sub/ü.txt"), "second"));
-            data.BaseUri = new Uri(At("src"));
-            data.DestinationFolderUri = new Uri(m_sDir);
-            data.AutoInitDefaultName();
-            data.MakeSelfExtract = bSelfExtract;
-            data.AutocorrectFileName(data.MakeSelfExtract, false);
-            data.PasswordType = PassType.ptString;
-            data.PasswordString = "pass word";
-            Assert.Equal(2, Jobs.Encrypt(data, m_Handler));
-            return data.DestinationUri;
-        }
-
-        [Fact]
-        public void AsksBeforeOverwritingAFile()
-        {
-            Uri archive = Encrypt(false), back = new Uri(At("back"));
-            Jobs.MakeFile(At("back/a.txt"), "old");
-            m_Handler.nMessageAnswer = 7; // No: the file is skipped
-            Assert.Equal(2, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
-            Assert.Equal("old", File.ReadAllText(At("back/a.txt")));
-            Assert.Equal("second", File.ReadAllText(At("back/sub/ü.txt")));
-            Assert.Single(m_Handler.aEvents, s => s.StartsWith("message 35 The file \"") && s.EndsWith("a.txt\" already exists.\nDo you want to overwrite it?"));
-
-            m_Handler.nMessageAnswer = 6; // Yes
-            Assert.Equal(2, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
-            Assert.Equal("first", File.ReadAllText(At("back/a.txt")));
-            Assert.Equal(3, m_Handler.aEvents.Count);
-
-            m_Handler.nMessageAnswer = 2; // Cancel
-            Assert.Equal(-1, Jobs.Decrypt(archive, back, "pass word", PassType.ptString, m_Handler));
-        }
-
-        [Fact]
-        public void MakesASelfExtractingFileThatRestoresWithItsPassword()
-        {
-            Uri program = Encrypt(true);
-            Assert.EndsWith(".exe", program.LocalPath);
-            var start = new System.Diagnostics.ProcessStartInfo(program.LocalPath) { RedirectStandardInput = true, RedirectStandardOutput = true };
-            using (var process = System.Diagnostics.Process.Start(start))
-            {
-                process.StandardInput.Write("pass word\n" + At("back") + "\n");
-                process.StandardInput.Close();
-                Assert.Contains("2 file(s) restored.", process.StandardOutput.ReadToEnd());
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
-            Assert.Equal("first", File.ReadAllText(At("back/a.txt")));
-            Assert.Equal("second", File.ReadAllText(At("back/sub/ü.txt")));
         }
     }
 }

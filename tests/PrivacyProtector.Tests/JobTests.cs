@@ -103,6 +103,21 @@ namespace PrivacyProtector.Tests
             }
         }
 
+        // What the encrypt wizard's pages leave in its data: the selection with its base folder, the
+        // destination folder with the default name, and a typed password.
+        internal static EncryptionData NewEncryptionData(string sBase, string sDestination, string sPassword, params Uri[] aSelection)
+        {
+            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
+            data.InitDefaultValues();
+            Collect(data, aSelection);
+            data.BaseUri = new Uri(sBase);
+            data.DestinationFolderUri = new Uri(sDestination);
+            data.AutoInitDefaultName();
+            data.PasswordType = PassType.ptString;
+            data.PasswordString = sPassword;
+            return data;
+        }
+
         // The encoder steps of EncryptingBackgroundWorker; its LastError.
         internal static int Encrypt(EncryptionData data, Handler handler)
         {
@@ -161,20 +176,12 @@ namespace PrivacyProtector.Tests
         [Fact]
         public void EncryptsTheCollectedSelectionAndDecryptsItBack()
         {
-            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
-            data.InitDefaultValues();
             Uri note = Jobs.MakeFile(At("src/note.txt"), "note");
             Jobs.MakeFile(At("src/docs/a.txt"), "first");
             Jobs.MakeFile(At("src/docs/sub dir/ü b.txt"), new string('x', 100000));
             Archive("src/docs/old.ppx");
-            Jobs.Collect(data, new Uri(At("src/docs")), note);
-            data.BaseUri = new Uri(At("src"));
-            data.AutoInitDefaultName();
-            data.DestinationFolderUri = new Uri(At("out"));
-            Directory.CreateDirectory(At("out"));
+            EncryptionData data = Jobs.NewEncryptionData(At("src"), Directory.CreateDirectory(At("out")).FullName, "Pässword 1", new Uri(At("src/docs")), note);
             data.AutocorrectFileName(data.MakeSelfExtract, false);
-            data.PasswordType = PassType.ptString;
-            data.PasswordString = "Pässword 1";
 
             // An archive already in the selection is left out, and so is its size.
             Assert.Equal(new[] { At("src/docs/old.ppx") }, data.GetOutputFileListEncrypted().Select(u => u.LocalPath));
@@ -219,7 +226,15 @@ namespace PrivacyProtector.Tests
             Assert.Equal(1, PPApp.Instance.HandleDeleteFolder1(aFolders[1], false, true, data.RebootChecked, m_Handler));
             Assert.Equal(-3, PPApp.Instance.HandleDeleteFolder1(aFolders[0], false, true, data.RebootChecked, m_Handler));
             Assert.Equal(new[] { sKey }, Directory.GetFileSystemEntries(At("sel")));
-            Assert.Equal(2, m_Handler.aEvents.Count(s => s.StartsWith("dst_wipe")));
+            // Each file was overwritten before it was deleted.
+            Assert.Equal(new[] { "dst_wipe 0", "dst_delete 1", "dst_wipe 0", "dst_delete 1" }, m_Handler.aEvents);
+            Assert.Equal(17, m_Handler.aBytesBeforeDelete.Length);
+            Assert.NotEqual(System.Text.Encoding.UTF8.GetBytes("PPROTARC and more"), m_Handler.aBytesBeforeDelete);
+
+            // Without wipe a file is only deleted.
+            m_Handler.aEvents.Clear();
+            Assert.Equal(1, PPApp.Instance.HandleDeleteFile(new Uri(sKey), false, false, m_Handler));
+            Assert.Equal(new[] { "dst_delete 1" }, m_Handler.aEvents);
         }
 
         [Fact]
@@ -264,12 +279,7 @@ namespace PrivacyProtector.Tests
             Assert.Equal(key.LocalPath, sKeyPath);
 
             // What the password page does when the drive is found.
-            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
-            data.InitDefaultValues();
-            Jobs.Collect(data, Jobs.MakeFile(At("src/secret.txt"), "secret"));
-            data.BaseUri = new Uri(At("src"));
-            data.DestinationFolderUri = new Uri(m_sDir);
-            data.AutoInitDefaultName();
+            EncryptionData data = Jobs.NewEncryptionData(At("src"), m_sDir, "", Jobs.MakeFile(At("src/secret.txt"), "secret"));
             data.PasswordDriveString = sKeyPath;
             data.PasswordIsDriveType = true;
             Assert.Equal(1, Jobs.Encrypt(data, m_Handler));
@@ -284,14 +294,8 @@ namespace PrivacyProtector.Tests
         [Fact]
         public void KeepsTheOriginalsWhenTheEncryptionFails()
         {
-            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
-            data.InitDefaultValues();
             Uri original = Jobs.MakeFile(At("src/keep.txt"), "keep");
-            Jobs.Collect(data, original);
-            data.BaseUri = new Uri(At("src"));
-            data.DestinationFolderUri = new Uri(At("no such folder"));
-            data.AutoInitDefaultName();
-            data.PasswordString = "pass word";
+            EncryptionData data = Jobs.NewEncryptionData(At("src"), At("no such folder"), "pass word", original);
             data.DeleteOriginalFiles = true;
 
             EncryptingBackgroundWorker worker = new EncryptingBackgroundWorker(data, false);

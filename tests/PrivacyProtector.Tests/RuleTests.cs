@@ -21,18 +21,10 @@ namespace PrivacyProtector.Tests
 
         private string At(string sRelative) { return Path.Combine(m_sDir, sRelative); }
 
-        private EncryptionData NewEncryptionData()
-        {
-            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
-            data.InitDefaultValues();
-            data.DestinationFolderUri = new Uri(m_sDir);
-            return data;
-        }
-
         [Fact]
         public void NamesTheArchive()
         {
-            EncryptionData data = NewEncryptionData();
+            EncryptionData data = Jobs.NewEncryptionData(m_sDir, m_sDir, "");
             Assert.Equal("Report.pdf", data.RemoveAllPPRelatedExtendions("Report.pdf.exe.ppx.."));
             Assert.Equal("b.ppx.txt", data.RemoveAllPPRelatedExtendions("b.ppx.txt"));
             Assert.Equal("x.EXE", data.RemoveAllPPRelatedExtendions("x.EXE"));
@@ -60,7 +52,7 @@ namespace PrivacyProtector.Tests
         [Fact]
         public void NumbersANameThatIsTaken()
         {
-            EncryptionData data = NewEncryptionData();
+            EncryptionData data = Jobs.NewEncryptionData(m_sDir, m_sDir, "");
             File.WriteAllText(At("My archive.ppx"), "");
             File.WriteAllText(At("My archive(1).ppx"), "");
             Assert.Equal("My archive(2).ppx", data.GenerateUniqueName("My archive", ".ppx"));
@@ -69,7 +61,7 @@ namespace PrivacyProtector.Tests
         [Fact]
         public void PasswordTypeChoosesWhatTheEngineGetsAndOnlyTheTypeIsStored()
         {
-            EncryptionData data = NewEncryptionData();
+            EncryptionData data = Jobs.NewEncryptionData(m_sDir, m_sDir, "");
             data.PasswordString = "typed secret";
             data.PasswordFileString = "/k/file.bin";
             data.PasswordDriveString = "/d/" + Globals.PasswordFilename;
