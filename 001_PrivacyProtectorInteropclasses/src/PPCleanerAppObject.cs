@@ -92,9 +92,9 @@ namespace PrivacyProtector.Interop.classes
             for (int i = 0; i < aObjects.Length; i++)
             {
                 TraceObject obj = aObjects[i];
-                double fProgress = (double)(i + 1) / aObjects.Length;
-                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectScan, obj.nUniqueId, obj.sText, (double)i / aObjects.Length, (int)obj.level)
-                    || Stopped(pUpdateStateHandler, CleanerState.CleanerStateUpdateActionText, obj.nUniqueId, "Scanning: " + obj.sFolder, (double)i / aObjects.Length, 0))
+                double fStart = (double)i / aObjects.Length, fProgress = (double)(i + 1) / aObjects.Length;
+                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectScan, obj.nUniqueId, obj.sText, fStart, (int)obj.level)
+                    || Stopped(pUpdateStateHandler, CleanerState.CleanerStateUpdateActionText, obj.nUniqueId, "Scanning: " + obj.sFolder, fStart, 0))
                     return -1;
                 List<FileSystemInfo> aTraces = FindTraces(obj.sFolder);
                 m_aFoundTraces[obj.nUniqueId] = aTraces;
@@ -131,11 +131,11 @@ namespace PrivacyProtector.Interop.classes
             for (int i = 0; i < aObjects.Length; i++)
             {
                 TraceObject obj = aObjects[i];
-                double fProgress = (double)(i + 1) / aObjects.Length;
+                double fStart = (double)i / aObjects.Length, fProgress = (double)(i + 1) / aObjects.Length;
                 if (!pCleanHandler.IsObjectCleanEnabled(obj.nUniqueId))
                     continue;
-                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectClean, obj.nUniqueId, obj.sText, (double)i / aObjects.Length, (int)obj.level)
-                    || Stopped(pUpdateStateHandler, CleanerState.CleanerStateCleanUpdateActionText, obj.nUniqueId, "Cleaning: " + obj.sFolder, (double)i / aObjects.Length, 0))
+                if (Stopped(pUpdateStateHandler, CleanerState.cs_NewObjectClean, obj.nUniqueId, obj.sText, fStart, (int)obj.level)
+                    || Stopped(pUpdateStateHandler, CleanerState.CleanerStateCleanUpdateActionText, obj.nUniqueId, "Cleaning: " + obj.sFolder, fStart, 0))
                     return -1;
                 List<FileSystemInfo> aTraces;
                 if (!m_aFoundTraces.TryGetValue(obj.nUniqueId, out aTraces))

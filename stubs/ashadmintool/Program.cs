@@ -2,9 +2,10 @@
 // of an XML file:
 //   <admintoolfile Version="1"><deletefilesection><file><![CDATA[native path]]></file>...</deletefilesection></admintoolfile>
 // Each listed file is marked for deletion at the next restart. On Windows that is MoveFileEx with
-// MOVEFILE_DELAY_UNTIL_REBOOT, which needs the administrator rights its manifest asks for. Other systems have no such
-// facility: there the paths are only appended, one a line, to the stand-in's list of pending
-// deletions (<user app data>/ashadmintool/pending-deletions.txt), and nothing deletes them.
+// MOVEFILE_DELAY_UNTIL_REBOOT, which needs the administrator rights its manifest asks for. Other
+// systems have no such facility: there the paths are only appended, one a line, to the stand-in's
+// list of pending deletions (<user app data>/ashadmintool/pending-deletions.txt), and nothing
+// deletes them.
 // Exit code: the number of files marked; negative on failure (-1 bad arguments, -2 unreadable
 // XML, -3 a file could not be marked).
 using System;
