@@ -182,6 +182,9 @@ namespace PrivacyProtector.Interop.classes
                 return 0;
             try
             {
+                // Windows does not delete a read-only file; a link's target is left as it is.
+                if (trace is FileInfo file && file.IsReadOnly && file.LinkTarget == null)
+                    file.IsReadOnly = false;
                 trace.Delete();
                 return 1;
             }

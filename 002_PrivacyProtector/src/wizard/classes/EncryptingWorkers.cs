@@ -153,8 +153,8 @@ namespace PrivacyProtector.wizard.classes
                         mailer.AddTORecipient(m_Encryptiondata.ReceipientString);
                         mailer.SetSubject(m_Encryptiondata.SubjectString);
                         // The mailer takes a System.Uri, so the archive location is rebuilt from
-                        // the string form of the Peru Uri.
-                        System.Uri uri = new System.Uri(m_Encryptiondata.DestinationUri.ToString());
+                        // the native path of the Peru Uri, which keeps a '#' or '%' in the name.
+                        System.Uri uri = new System.Uri(Peru.Pathes.UriToNativePath(m_Encryptiondata.DestinationUri));
                         mailer.AddAttachmentFile(uri);
                         string sNote = Lang._("PrivacyProtector.pictureEmail.note", "Your e-mail is ready to be sent including the following attachments:\n\n%ATTACHMENTS%\nPlease note: To protect against computer viruses, e-mail programs may prevent sending or receiving certain types of file attachments. Check your e-mail security settings to determine how attachments are handled.%FOOTER%");
                         string footer = "\n\n\n------------\n";
