@@ -228,10 +228,11 @@ namespace PrivacyProtector
 
                 DriveDetectionLabel.Content = sLabel;
 
+                // The path follows the key to its current drive letter.
+                m_data.PasswordDriveString = MainWindow.Instance.GetUsbmanger().GetPasswordPathFromDriveLetter(sDriveLetter);
                 //if password isn't already driveletter flag it
                 if (m_data.PasswordIsDriveType == false)
                 {
-                    m_data.PasswordDriveString = MainWindow.Instance.GetUsbmanger().GetPasswordPathFromDriveLetter(sDriveLetter);
                     m_data.PasswordIsDriveType = true;
                 }
             }

@@ -257,8 +257,8 @@ namespace PrivacyProtector {
 			try {
 				StartUsbmanager();
 
-				int nX = PPApp.Instance.LoadInt( Globals.REG_WINDOW_RECT_X, WinForms.Screen.PrimaryScreen.WorkingArea.Top );
-				int nY = PPApp.Instance.LoadInt( Globals.REG_WINDOW_RECT_Y, WinForms.Screen.PrimaryScreen.WorkingArea.Left );
+				int nX = PPApp.Instance.LoadInt( Globals.REG_WINDOW_RECT_X, WinForms.Screen.PrimaryScreen.WorkingArea.Left );
+				int nY = PPApp.Instance.LoadInt( Globals.REG_WINDOW_RECT_Y, WinForms.Screen.PrimaryScreen.WorkingArea.Top );
 				int nWidth = PPApp.Instance.LoadInt( Globals.REG_WINDOW_RECT_WIDTH, ( int )1024 );
 				int nHeight = PPApp.Instance.LoadInt( Globals.REG_WINDOW_RECT_HEIGHT, ( int )768 );
 				bool bMaximized = PPApp.Instance.LoadInt( Globals.REG_WINDOW_MAXIMIZED, ( int )1 ) != 0;
@@ -292,8 +292,8 @@ namespace PrivacyProtector {
 				}
 			}
 
-			nX = WinForms.Screen.PrimaryScreen.WorkingArea.Top;
-			nY = WinForms.Screen.PrimaryScreen.WorkingArea.Left;
+			nX = WinForms.Screen.PrimaryScreen.WorkingArea.Left;
+			nY = WinForms.Screen.PrimaryScreen.WorkingArea.Top;
 			nWidth = 1024;
 			nHeight = 768;
 		}

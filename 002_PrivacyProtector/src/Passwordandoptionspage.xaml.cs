@@ -223,7 +223,13 @@ namespace PrivacyProtector
                     m_data.PasswordString = Password1.Password;
             }
             // Visibility is reset on leave, so the password is masked again when the page is
-            // re-entered.
+            // re-entered; a shown password is copied into the hidden boxes first, as hiding it
+            // with the checkbox does.
+            if (m_data.IsPasswordVisible)
+            {
+                Password1.Password = Password3.Text;
+                Password2.Password = Password3.Text;
+            }
             m_data.IsPasswordVisible = false;		
         }
 

@@ -139,7 +139,7 @@ namespace PrivacyProtector
             {
                 string sMsgTmp = Ash_Lang2.Interop.Lang._("PrivacyProtector.CreatePasswordStick.NotEnoughSpace.Text", "There is not enough free space on the selected drive.");
                 string sMsgTitle = Ash_Lang2.Interop.Lang._("PrivacyProtector.CreatePasswordStick.NotEnaughSpace.Caption", "Not enough free space");
-                MainWindow.Instance.ShowMessage(sMsgTmp, sMsgTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                MainWindow.Instance.ShowMessage(sMsgTmp, sMsgTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 

@@ -505,6 +505,8 @@ namespace PrivacyProtector
 				string sText2 = Lang._("PrivacyProtector.CleanAbortedByUser.caption", "System clean process aborted.");
 				this.BackgroundWorker_ShowMessage(this, 0x00000040, sText1, sText2);
 			}
+			// A cancel ends with this run, so Clean again starts a new one.
+			this.m_bCancelPressed = false;
 
 			// Clean stays enabled only while the status control still counts elements that could
 			// be cleaned.

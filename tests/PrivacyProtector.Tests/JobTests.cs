@@ -142,6 +142,29 @@ namespace PrivacyProtector.Tests
             }
         }
 
+        // Runs a worker as its page does. The workers count their work in the main window's
+        // statistics, so a window that is never shown holds them.
+        internal static System.ComponentModel.RunWorkerCompletedEventArgs Run(System.ComponentModel.BackgroundWorker worker)
+        {
+            Type mainWindow = typeof(StatisticsManager).Assembly.GetType("PrivacyProtector.MainWindow");
+            FieldInfo instance = mainWindow.GetField("g_MainWindow", BindingFlags.NonPublic | BindingFlags.Static);
+            if (instance.GetValue(null) == null)
+            {
+                object window = RuntimeHelpers.GetUninitializedObject(mainWindow);
+                mainWindow.GetField("m_Statisticsmanager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, new StatisticsManager());
+                instance.SetValue(null, window);
+            }
+            System.ComponentModel.RunWorkerCompletedEventArgs completed = null;
+            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
+            {
+                worker.RunWorkerCompleted += (s, e) => { completed = e; done.Set(); };
+                worker.RunWorkerAsync();
+                Assert.True(done.Wait(30000));
+            }
+            Assert.True(completed.Error == null, completed.Error?.ToString());
+            return completed;
+        }
+
         // The decoder steps of DecryptingBackgroundWorker, for a DecryptionData set up as
         // doDecryptDataWizard sets it up.
         internal static int Decrypt(Uri archive, Uri destination, string sPassword, PassType passwordType, Handler handler)
@@ -219,15 +242,20 @@ namespace PrivacyProtector.Tests
             Assert.Equal(5 + new FileInfo(archive.LocalPath).Length, data.GetOutputFileListOkSize());
             Assert.True(data.WipeFilesChecked);
 
-            // The steps of DeleteFilesBackgroundWorker: files, then folders last to first.
-            foreach (Uri file in data.GetOutputFileListOk())
-                Assert.Equal(1, PPApp.Instance.HandleDeleteFile(file, data.WipeFilesChecked, data.RebootChecked, m_Handler));
-            List<Uri> aFolders = data.GetOutputFolderListOk();
-            Assert.Equal(1, PPApp.Instance.HandleDeleteFolder1(aFolders[1], false, true, data.RebootChecked, m_Handler));
-            Assert.Equal(-3, PPApp.Instance.HandleDeleteFolder1(aFolders[0], false, true, data.RebootChecked, m_Handler));
+            // Files, then folders last to first; the folder that keeps the key file stays, and
+            // without delete at reboot it is only reported.
+            data.RebootChecked = false;
+            DeleteFilesBackgroundWorker worker = new DeleteFilesBackgroundWorker(data);
+            List<double> aSectionStarts = new List<double>();
+            worker.SwitchProgressSectionCallback += (s, fStart, fFactor) => aSectionStarts.Add(fStart);
+            worker.DeleteProgressCallback += (s, state, sFile, fProgress) => m_Handler.UpdateDeletionProgress(state, sFile, fProgress) == 0;
+            Jobs.Run(worker);
+            Assert.Equal(0, data.LastError);
             Assert.Equal(new[] { sKey }, Directory.GetFileSystemEntries(At("sel")));
-            // Each file was overwritten before it was deleted.
-            Assert.Equal(new[] { "dst_wipe 0", "dst_delete 1", "dst_wipe 0", "dst_delete 1" }, m_Handler.aEvents);
+            // Each file was overwritten before it was deleted. Files fill the bar up to 80, the
+            // folders the rest.
+            Assert.Equal(new[] { "dst_UseFileAsStateText 0", "dst_wipe 0", "dst_delete 1", "dst_wipe 0", "dst_delete 1", "dst_UseFileAsStateText 100" }, m_Handler.aEvents);
+            Assert.Equal(new[] { 0.0, 40, 80, 90 }, aSectionStarts);
             Assert.Equal(17, m_Handler.aBytesBeforeDelete.Length);
             Assert.NotEqual(System.Text.Encoding.UTF8.GetBytes("PPROTARC and more"), m_Handler.aBytesBeforeDelete);
 
@@ -263,6 +291,10 @@ namespace PrivacyProtector.Tests
                 stream.SetLength(drive.Disc.CapacityBytes + 1);
             data.UdpateFilesToBurnData();
             Assert.False(data.driveOkCheck(drive));
+            // A burn that the recorder refuses ends with an error.
+            data.SelectedDestinationDrive = drive;
+            Jobs.Run(new BurnDataDiscWorker(data));
+            Assert.True(data.LastError < 0);
             data.SetInputFileList(new List<Uri>());
             Assert.Equal(0, data.BurnDataSize);
         }
@@ -298,15 +330,7 @@ namespace PrivacyProtector.Tests
             EncryptionData data = Jobs.NewEncryptionData(At("src"), At("no such folder"), "pass word", original);
             data.DeleteOriginalFiles = true;
 
-            EncryptingBackgroundWorker worker = new EncryptingBackgroundWorker(data, false);
-            System.ComponentModel.RunWorkerCompletedEventArgs completed = null;
-            using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
-            {
-                worker.RunWorkerCompleted += (s, e) => { completed = e; done.Set(); };
-                worker.RunWorkerAsync();
-                Assert.True(done.Wait(30000));
-            }
-            Assert.True(completed.Error == null, completed.Error?.ToString());
+            Jobs.Run(new EncryptingBackgroundWorker(data, false));
             Assert.True(data.LastError < 0);
             Assert.True(File.Exists(original.LocalPath));
         }

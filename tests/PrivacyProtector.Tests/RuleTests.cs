@@ -71,6 +71,11 @@ namespace PrivacyProtector.Tests
             data.PasswordType = PassType.ptUri;
             Assert.Equal((PassType.ptUri, "/k/file.bin"), (data.PasswordType, data.ResultPassword));
             Assert.False(data.PasswordIsStringType || data.PasswordIsDriveType);
+            // A radio button that is chosen clears the others.
+            data.PasswordIsStringType = true;
+            Assert.Equal((PassType.ptString, "typed secret"), (data.PasswordType, data.ResultPassword));
+            data.PasswordIsFileType = true;
+            Assert.Equal((PassType.ptUri, "/k/file.bin"), (data.PasswordType, data.ResultPassword));
 
             // Every encrypting wizard starts with the type stored last, but never with a password.
             data.StoreDefaultValues();

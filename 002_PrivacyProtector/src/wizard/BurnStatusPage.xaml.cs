@@ -164,9 +164,9 @@ namespace PrivacyProtector.wizard
                 Log.Info("burnbackgroundworker results: null");
             }
             // The burn counts as successful only with a completed worker, no cancel, no user abort
-            // and no reboot-deletion failure; -555 is the code the worker sets when reboot
+            // and no error code; the worker sets -100 when writing fails and -555 when reboot
             // deletion could not be prepared.
-            bool bBurnSuccess = e != null && !e.Cancelled && !m_data.IsAborted && !(m_data.LastError == -555);
+            bool bBurnSuccess = e != null && !e.Cancelled && !m_data.IsAborted && !(m_data.LastError < 0);
 
             // Problem files are handled before the early return on null args, so they are dealt
             // with on every completion path.

@@ -79,6 +79,8 @@ namespace PrivacyProtector.wizard
 
             // BeginInvoke queues the label and bar update without waiting. The return value only
             // says whether to go on, based on IsAborted, which is read synchronously afterwards.
+            // The section in force now is kept for the queued update.
+            double fFactor = m_fFactor, fStartValue = m_fStartValue;
             this.Dispatcher.BeginInvoke(new Action(delegate()
             {
                 string sStatusString = "";
@@ -115,7 +117,7 @@ namespace PrivacyProtector.wizard
                 //progress bar
                 if (!Double.IsNaN(fProgress))
                 {
-                    DeleteFilesProgress.Value = fProgress * m_fFactor + m_fStartValue;
+                    DeleteFilesProgress.Value = fProgress * fFactor + fStartValue;
                 }
                 
 
@@ -160,9 +162,10 @@ namespace PrivacyProtector.wizard
                 ProgressChange(ParentWizard.Target as IWizard, this, Constants.ProgressState.End);
 
 
-            // Success needs non-null args, no cancellation and no user abort. Problem files are
-            // handled either way before the result is shown.
-            bool bSuccess = ((e != null) && (e.Cancelled == false) && (m_data.IsAborted == false));
+            // Success needs non-null args, no cancellation, no exception, no user abort and no
+            // error code from the worker. Problem files are handled either way before the result
+            // is shown.
+            bool bSuccess = ((e != null) && (e.Cancelled == false) && (e.Error == null) && (m_data.IsAborted == false) && (m_data.LastError >= 0));
             m_data.HandleDeleteProblemFiles();
 
             ShowProgress(false, !bSuccess);
@@ -267,6 +270,8 @@ namespace PrivacyProtector.wizard
 
                     MainWindow.Instance.ShowMessage(text, CaptionMessage, MessageBoxButton.OK, MessageBoxImage.Error);
                     ShowProgress(false, true);
+                    if (ProgressChange != null && ParentWizard != null)
+                        ProgressChange(ParentWizard.Target as IWizard, this, Constants.ProgressState.End);
                 }
                 else
                 {
@@ -279,7 +284,7 @@ namespace PrivacyProtector.wizard
 
 
                     // The wipe worker and its handlers are set up before the question is asked,
-                    // but it only starts if the user answers Yes. On No, the field stays non-null.
+                    // but it only starts if the user answers Yes. On No, the field is cleared.
                     m_DeleteBackgroundWorker = new DeleteFilesBackgroundWorker(m_data);
                     m_DeleteBackgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(DeleteFilesBackgroundWorker_RunWorkerCompleted);
                     m_DeleteBackgroundWorker.DeleteProgressCallback += new DeleteFilesBackgroundWorker.DeleteProgressCallbackEventHandler(DeleteFilesBackgroundWorker_DeleteProgressCallback);
@@ -293,7 +298,10 @@ namespace PrivacyProtector.wizard
                     }
                     else
                     {
+                        m_DeleteBackgroundWorker = null;
                         ShowProgress(false, true);
+                        if (ProgressChange != null && ParentWizard != null)
+                            ProgressChange(ParentWizard.Target as IWizard, this, Constants.ProgressState.End);
                         BackgroundWorker_CloseWizard();
                     }
                 }

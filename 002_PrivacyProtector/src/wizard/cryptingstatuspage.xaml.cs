@@ -148,7 +148,7 @@ namespace PrivacyProtector.wizard
 
         private void CryptingBackgroundWorker_SkippedActions(Double progressSum, Double div)
         {
-            if (Math.Abs(div - 1e-09) > 0)
+            if (Math.Abs(div) > 1e-09)
             {
                 // progressSum / div is the skipped share of the current action. Example: 1 of 4
                 // skipped with factor 0.5 moves the base by 0.125.
@@ -184,7 +184,7 @@ namespace PrivacyProtector.wizard
             }
 
             // fValue1 / fValue2 is the share of the enclosing action that this sub-action covers.
-            if (Math.Abs(fValue2 - 1e-09) > 0)
+            if (Math.Abs(fValue2) > 1e-09)
             {
                 fValue1 = fValue1 / fValue2;
             }

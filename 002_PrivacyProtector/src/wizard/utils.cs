@@ -95,7 +95,7 @@ namespace PrivacyProtector.wizard
 		public static T FindAnchestor<T>(DependencyObject current, bool bReturnTopMost = false)
 			where T : DependencyObject
 		{
-			do
+			while (current != null)
 			{
 				if (current is T)
 				{
@@ -108,7 +108,7 @@ namespace PrivacyProtector.wizard
 					return (T)current;
 				}
 				current = VisualTreeHelper.GetParent(current);
-			} while (current != null);
+			}
 			// Null when no ancestor of type T exists.
 			return null;
 		}

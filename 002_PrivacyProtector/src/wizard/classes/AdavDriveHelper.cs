@@ -29,6 +29,7 @@ namespace PrivacyProtector.wizard.classes
             catch (Exception e)
             {
                 string message = e.Message;
+                log.Exception(e);
             }
             return false;
         }

@@ -169,6 +169,8 @@ namespace PrivacyProtector.wizard.classes
 
                     // Delete files
                     List<Peru.Uri> aFiles = m_data.GetOutputFileListOk();
+                    int nFailedCount = 0;
+                    long nFailedSize = 0;
                     log.Info("EncryptWorker encoder delete files: " + aFiles.Count);
                     // Deleted in reverse list order; a result of -2 is not recorded as a problem.
                     for (int i = aFiles.Count - 1; i >= 0; --i)
@@ -177,6 +179,8 @@ namespace PrivacyProtector.wizard.classes
                         if (iResult < 0 && iResult != -2)
                         {
                             m_data.AddDeleteProblemFileUri(aFiles[i], bReboot);
+                            nFailedCount++;
+                            nFailedSize += Peru.System.GetFileSize(aFiles[i]);
                         }
                     }
                     // Delete folders
@@ -191,7 +195,7 @@ namespace PrivacyProtector.wizard.classes
                             m_data.AddDeleteProblemFileUri(aFolders[i], bReboot);
                         }
                     }
-                    MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_data.GetOutputFileListOkCount(), m_data.GetOutputFileListOkSize());
+                    MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_data.GetOutputFileListOkCount() - nFailedCount, m_data.GetOutputFileListOkSize() - nFailedSize);
                 }
 
                 // The archive is always wiped, never delayed to reboot, and only after a write
@@ -217,6 +221,7 @@ namespace PrivacyProtector.wizard.classes
                     log.Error("BurnAudioCDWorker - Writing exception");
                     log.Exception(ex);
                     log.Error(ADAV.LogText);
+                    m_data.LastError = -100;
                 }
             }
             finally

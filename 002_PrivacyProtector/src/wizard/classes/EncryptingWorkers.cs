@@ -80,6 +80,9 @@ namespace PrivacyProtector.wizard.classes
                                         for (int i = 0; i < uriList.Count; i++)
                                         {
                                             m_Encryptiondata.LastError = encoderobject.AddFile(uriList[i]);
+                                            // As in the plain worker, -1 from AddFile marks the run
+                                            // as aborted.
+                                            m_Encryptiondata.IsAborted = m_Encryptiondata.IsAborted || m_Encryptiondata.LastError == -1;
                                             if (m_Encryptiondata.LastError <= 0)
                                                 break;
                                         }
@@ -117,21 +120,26 @@ namespace PrivacyProtector.wizard.classes
                         MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
 
-                    // In this worker IsAborted is reset at the start and is not set again during
-                    // the encoder loop. Originals go only after a successful encryption.
+                    // Originals go only after a successful encryption that was not aborted.
                     if (!m_Encryptiondata.IsAborted && m_Encryptiondata.LastError > 0 && m_Encryptiondata.DeleteOriginalFiles)
                     {
                         log.Info("EncryptAndMailWorker deleting original files");
                         bool bWipeOut = m_Encryptiondata.WipeFilesChecked;
                         bool bDelayToReboot = m_Encryptiondata.RebootChecked;
                         List<Uri> uriList = m_Encryptiondata.GetOutputFileListOk();
+                        int nFailedCount = 0;
+                        long nFailedSize = 0;
                         // Same deletion order and rules as in the plain encryption worker: files
                         // first, then folders, and -2 is not reported as a problem.
                         for (int i = uriList.Count - 1; i >= 0; i--)
                         {
                             int ret = PrivacyProtector.Interop.classes.PPApp.Instance.HandleDeleteFile(uriList[i], bWipeOut, bDelayToReboot, this);
                             if (ret < 0 && ret != -2)
+                            {
                                 m_Encryptiondata.AddDeleteProblemFileUri(uriList[i], bDelayToReboot);
+                                nFailedCount++;
+                                nFailedSize += Peru.System.GetFileSize(uriList[i]);
+                            }
                         }
                         log.Info("EncryptAndMailWorker deleting original folders");
                         List<Uri> uriList2 = m_Encryptiondata.GetOutputFolderListOk();
@@ -142,7 +150,7 @@ namespace PrivacyProtector.wizard.classes
                                 m_Encryptiondata.AddDeleteProblemFileUri(uriList2[i], bDelayToReboot);
                         }
 
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
+                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount() - nFailedCount, m_Encryptiondata.GetOutputFileListOkSize() - nFailedSize);
                     }
                     // Mailing needs a positive code, so it is skipped after any encoder failure.
                     if (m_Encryptiondata.LastError > 0)
@@ -199,15 +207,18 @@ namespace PrivacyProtector.wizard.classes
             catch (Exception e1)
             {
                 log.Exception(e1);
+                m_Encryptiondata.LastError = -300;
+                sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
             }
 
             // Like the plain worker, this runs even after an exception, and on failure it sets
-            // -555. The finish text was already chosen, so that text is not changed.
+            // -555 and the error text.
             int iRetValue = m_Encryptiondata.HandleDeleteDelayToRebootFiles();
             if (iRetValue < 0)
             {
                 log.Error("EncryptAndMailWorker - could not prepare files to delete for next reboot");
                 m_Encryptiondata.LastError = -555;
+                sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
             }
 
             handleStatusProgressMessage(Statustype.st_FinishedMail, 1, 1, sSentenceFinish);
@@ -340,6 +351,8 @@ namespace PrivacyProtector.wizard.classes
                         bool bWipeOut = m_Encryptiondata.WipeFilesChecked;
                         bool bDelayToReboot = m_Encryptiondata.RebootChecked;
                         List<Uri> uriList = m_Encryptiondata.GetOutputFileListOk();
+                        int nFailedCount = 0;
+                        long nFailedSize = 0;
                         log.Info("EncryptWorker encoder delete files: " + uriList.Count.ToString());
                         // Files are handled before folders, so a folder is processed after the
                         // files listed from it have been removed. A result of -2 is not recorded
@@ -349,7 +362,11 @@ namespace PrivacyProtector.wizard.classes
                         {
                             int ret = PrivacyProtector.Interop.classes.PPApp.Instance.HandleDeleteFile(uriList[i], bWipeOut, bDelayToReboot, this);
                             if (ret < 0 && ret != -2)
+                            {
                                 m_Encryptiondata.AddDeleteProblemFileUri(uriList[i], bDelayToReboot);
+                                nFailedCount++;
+                                nFailedSize += Peru.System.GetFileSize(uriList[i]);
+                            }
                         }
 
                         List<Uri> uriList2 = m_Encryptiondata.GetOutputFolderListOk();
@@ -363,9 +380,9 @@ namespace PrivacyProtector.wizard.classes
                                 m_Encryptiondata.AddDeleteProblemFileUri(uriList2[i], bDelayToReboot);
                         }
 
-                        // The deletion statistic reuses the OK file list figures, whether or not
-                        // every delete succeeded.
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
+                        // The deletion statistic counts the files of the OK list that were not
+                        // left in place.
+                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount() - nFailedCount, m_Encryptiondata.GetOutputFileListOkSize() - nFailedSize);
                     }
                 }
 
@@ -373,6 +390,7 @@ namespace PrivacyProtector.wizard.classes
             catch (Exception e1)
             {
                 log.Exception(e1);
+                m_Encryptiondata.LastError = -300;
             }
             // This runs after the try/catch, so files queued for deletion at reboot are handled
             // even when encryption or deletion threw. A failure here overrides any earlier result
@@ -385,9 +403,9 @@ namespace PrivacyProtector.wizard.classes
             }
 
             string sSentenceFinish = Lang._("PrivacyProtector.wizard.Encryption.YourDataIsSecurelyEncrypted", "Your data is now encrypted securely.");
-            // Only negative codes give an error message. Zero and positive codes both report
-            // success.
-            if (m_Encryptiondata.LastError < 0)
+            // Any code below 1 gives an error message, as a step of the chain that returns 0 has
+            // failed.
+            if (m_Encryptiondata.LastError < 1)
             {
                 sSentenceFinish = Lang._("PrivacyProtector.wizard.Encryption.FinishedError", "Encryption finished with error.");
                 if (m_Encryptiondata.LastError == -1)

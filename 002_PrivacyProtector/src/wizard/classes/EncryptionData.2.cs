@@ -162,7 +162,7 @@ namespace PrivacyProtector.wizard.classes
 
             // When the numbers run out the plain name is used again, which may match an existing
             // file.
-            if (count >= 99) fileNumberPostfix = "";
+            if (Peru.System.FileExists(destUri)) fileNumberPostfix = "";
             sRet = sRet + fileNumberPostfix + sExtension;
 
             return sRet;
@@ -439,9 +439,7 @@ namespace PrivacyProtector.wizard.classes
             set
             {
                 m_bPassWordIsFile = value;
-                // This checks the drive flag, not the file flag, so choosing File while String is
-                // set leaves both true; keep in mind that PasswordType then reports File.
-                if (m_bPassWordIsDrive)
+                if (m_bPassWordIsFile)
                 {
                     m_bPassWordIsDrive = false;
                     m_bPassWordIsString = false;
@@ -459,9 +457,7 @@ namespace PrivacyProtector.wizard.classes
             set
             {
                 m_bPassWordIsString = value;
-                // Choosing String while File is set leaves both true, and PasswordType then still
-                // reports File.
-                if (m_bPassWordIsDrive)
+                if (m_bPassWordIsString)
                 {
                     m_bPassWordIsDrive = false;
                     m_bPassWordIsFile = false;

@@ -37,6 +37,7 @@ namespace PrivacyProtector.wizard.classes
             m_data = data;
 
             WorkerSupportsCancellation = true;
+            m_data.PropertyChanged += data_PropertyChanged;
             DoWork += Thread_DoWork;
             RunWorkerCompleted += Thread_RunWorkerCompleted;
         }

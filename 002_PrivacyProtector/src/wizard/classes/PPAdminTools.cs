@@ -90,6 +90,12 @@ namespace PrivacyProtector.wizard.classes
                 String message = e.Message;
                 return false;
             }
+            finally
+            {
+                // The tool has read the list once it has exited.
+                process.Dispose();
+                File.Delete(fileName);
+            }
 
             return iResult >= 0;
 

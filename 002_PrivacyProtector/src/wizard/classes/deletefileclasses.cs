@@ -254,6 +254,7 @@ namespace PrivacyProtector.wizard.classes
         {
             foreach(Uri key in _OutputFileListKey)
             {
+                m_FileOkSize += PPSystem.GetFileSize(key);
                 _OutputFileListOk.Add(key);
             }
             _OutputFileListKey.Clear();

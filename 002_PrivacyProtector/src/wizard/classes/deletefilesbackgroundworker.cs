@@ -75,6 +75,10 @@ namespace PrivacyProtector.wizard.classes
 
             HandleProgressCallback(0, Lang.@_("PrivacyProtector.wizard.DelteFiles.Initialize", "Starting file deletion..."), 0);
 
+            // Files that could not be deleted, left out of the statistics.
+            int nFailedCount = 0;
+            long nFailedSize = 0;
+
             try
             {
                 m_data.CleanDeleteFileProblemList();
@@ -141,12 +145,14 @@ namespace PrivacyProtector.wizard.classes
                         if (iResult < 0 && iResult != -2)
                         {
                             m_data.AddDeleteProblemFileUri(FileList[i], bDelayedDeletion);
+                            nFailedCount++;
+                            nFailedSize += Peru.System.GetFileSize(FileList[i]);
                         }
                     }
 
 
-                    // Folders share the remaining 20. The loop runs from the last folder to the
-                    // first.
+                    // Folders share the remaining 20 from 80 on. The loop runs from the last folder
+                    // to the first.
                     fFileFactor = 20.0 / (double)(FolderList.Count);
                                 
                     for (int i = FolderList.Count - 1; i >= 0; i--)
@@ -160,9 +166,9 @@ namespace PrivacyProtector.wizard.classes
                             return;
                         }
 
-                        // For the last folder i equals Count-1, so the section starts at 0;
-                        // earlier folders get negative starts.
-                        fSectionStart = (i - FolderList.Count + 1) * fFileFactor;
+                        // For the last folder i equals Count-1, so the section starts at 80;
+                        // each earlier folder follows the one handled before it.
+                        fSectionStart = 80.0 + (FolderList.Count - 1 - i) * fFileFactor;
 
 
                         SwitchProgressSection(fSectionStart, fFileFactor);
@@ -194,12 +200,12 @@ namespace PrivacyProtector.wizard.classes
             }
 
 
-            // Statistics are updated only when there was no error. They count every file in the
-            // ok-list, including ones that failed and were recorded as problems.
+            // Statistics are updated only when there was no error. They count the files of the
+            // ok-list that were deleted or handed on for deletion at reboot.
             if (m_data.LastError >= 0)
             {
                 // successfully deleted -> update statistics:
-                MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_data.GetOutputFileListOkCount(), m_data.GetOutputFileListOkSize());
+                MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_data.GetOutputFileListOkCount() - nFailedCount, m_data.GetOutputFileListOkSize() - nFailedSize);
             }
 
 
