@@ -106,8 +106,8 @@ namespace PrivacyProtector.wizard.classes
                         return;
 
                     // Any code below 1 selects an error message, and -1 selects the user-abort
-                    // text. The finish text is fixed here, before mailing, unless sending fails
-                    // later.
+                    // text. The finish text is fixed here, before mailing, unless sending, a later
+                    // step or the reboot list fails.
                     if (m_Encryptiondata.LastError < 1)
                     {
                         log.Info("EncryptAndMailWorker user aborted process");
