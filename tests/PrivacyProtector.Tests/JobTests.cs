@@ -144,7 +144,7 @@ namespace PrivacyProtector.Tests
 
         // Runs a worker as its page does. The workers count their work in the main window's
         // statistics, so a window that is never shown holds them.
-        internal static System.ComponentModel.RunWorkerCompletedEventArgs Run(System.ComponentModel.BackgroundWorker worker)
+        internal static void Run(System.ComponentModel.BackgroundWorker worker)
         {
             Type mainWindow = typeof(StatisticsManager).Assembly.GetType("PrivacyProtector.MainWindow");
             FieldInfo instance = mainWindow.GetField("g_MainWindow", BindingFlags.NonPublic | BindingFlags.Static);
@@ -162,7 +162,6 @@ namespace PrivacyProtector.Tests
                 Assert.True(done.Wait(30000));
             }
             Assert.True(completed.Error == null, completed.Error?.ToString());
-            return completed;
         }
 
         // The decoder steps of DecryptingBackgroundWorker, for a DecryptionData set up as

@@ -179,8 +179,11 @@ namespace PrivacyProtector.wizard.classes
                         if (iResult < 0 && iResult != -2)
                         {
                             m_data.AddDeleteProblemFileUri(aFiles[i], bReboot);
-                            nFailedCount++;
-                            nFailedSize += Peru.System.GetFileSize(aFiles[i]);
+                            if (!bReboot)
+                            {
+                                nFailedCount++;
+                                nFailedSize += Peru.System.GetFileSize(aFiles[i]);
+                            }
                         }
                     }
                     // Delete folders

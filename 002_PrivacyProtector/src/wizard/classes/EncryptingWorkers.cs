@@ -45,6 +45,7 @@ namespace PrivacyProtector.wizard.classes
                 return;
             handleStatusProgressMessage(Statustype.st_InitializeEncoder, 0, 0, Lang._("PrivacyProtector.wizard.Encrypting.Initialize", "Initialize encryption..."));
             string sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedSuccess", "The encryption and sending the mail has been successful.");
+            string sSentenceError = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
             try
             {
                 m_Encryptiondata.CleanDeleteFileProblemList();
@@ -111,7 +112,7 @@ namespace PrivacyProtector.wizard.classes
                     if (m_Encryptiondata.LastError < 1)
                     {
                         log.Info("EncryptAndMailWorker user aborted process");
-                        sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
+                        sSentenceFinish = sSentenceError;
                         if (m_Encryptiondata.LastError == -1)
                             sSentenceFinish = Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
                     }
@@ -208,7 +209,7 @@ namespace PrivacyProtector.wizard.classes
             {
                 log.Exception(e1);
                 m_Encryptiondata.LastError = -300;
-                sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
+                sSentenceFinish = sSentenceError;
             }
 
             // Like the plain worker, this runs even after an exception, and on failure it sets
@@ -218,7 +219,7 @@ namespace PrivacyProtector.wizard.classes
             {
                 log.Error("EncryptAndMailWorker - could not prepare files to delete for next reboot");
                 m_Encryptiondata.LastError = -555;
-                sSentenceFinish = Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
+                sSentenceFinish = sSentenceError;
             }
 
             handleStatusProgressMessage(Statustype.st_FinishedMail, 1, 1, sSentenceFinish);
@@ -380,8 +381,8 @@ namespace PrivacyProtector.wizard.classes
                                 m_Encryptiondata.AddDeleteProblemFileUri(uriList2[i], bDelayToReboot);
                         }
 
-                        // The deletion statistic counts the files of the OK list that were not
-                        // left in place.
+                        // The deletion statistic counts the files of the OK list that were deleted
+                        // or handed on for deletion at reboot.
                         MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount() - nFailedCount, m_Encryptiondata.GetOutputFileListOkSize() - nFailedSize);
                     }
                 }

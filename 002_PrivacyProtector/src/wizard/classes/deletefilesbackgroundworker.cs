@@ -75,7 +75,8 @@ namespace PrivacyProtector.wizard.classes
 
             HandleProgressCallback(0, Lang.@_("PrivacyProtector.wizard.DelteFiles.Initialize", "Starting file deletion..."), 0);
 
-            // Files that could not be deleted, left out of the statistics.
+            // Files that could not be deleted and were not left for reboot, kept out of the
+            // statistics.
             int nFailedCount = 0;
             long nFailedSize = 0;
 
@@ -145,8 +146,11 @@ namespace PrivacyProtector.wizard.classes
                         if (iResult < 0 && iResult != -2)
                         {
                             m_data.AddDeleteProblemFileUri(FileList[i], bDelayedDeletion);
-                            nFailedCount++;
-                            nFailedSize += Peru.System.GetFileSize(FileList[i]);
+                            if (!bDelayedDeletion)
+                            {
+                                nFailedCount++;
+                                nFailedSize += Peru.System.GetFileSize(FileList[i]);
+                            }
                         }
                     }
 
